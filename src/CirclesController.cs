@@ -1,0 +1,89 @@
+using DG.Tweening;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Plays the ring animation, then starts PicsEffectMgr.OnShow.
+/// </summary>
+public class CirclesController : MonoBehaviour {
+    public Transform[] circles;
+
+    private bool isShowing;
+    public bool getShowState
+    {
+        get { return isShowing; }
+    }
+
+    Vector3 m_spawPos;
+
+    public void StartShow(Vector3 spawPos) {
+        // Ignored while running. StopShow resets the flag.
+        if (circles == null || isShowing) return;
+        m_spawPos = spawPos;
+        isShowing = true;
+        StartCoroutine(DelayEnable());
+    }
+
+    /// <summary>
+    /// Each circle starts 0.17 s after the previous one: it scales for 0.67 s, then moves to z -120
+    /// over 0.83 s. With three circles, the last finishes at 1.84 s.
+    /// </summary>
+    IEnumerator DelayEnable(){
+        countNum = 0;
+        for (int i = 0; i < circles.Length; i++)
+        {
+            Transform trans = circles[i];
+
+            trans.GetComponent<SpriteRenderer>().color = new Color(1, 1, 1, 1);
+
+            trans.localPosition = Vector3.zero;
+            trans.gameObject.SetActive(true);
+
+            m_spawPos = trans.localPosition;
+            m_spawPos.z = -120f;
+            trans.DOScale(new Vector3(1, 1, 1), 0.67f).OnComplete(()=> {
+                trans.DOLocalMove(m_spawPos, 0.83f).OnComplete(()=> {
+                    countNum += 1;
+                });
+            });
+            yield return new WaitForSeconds(0.17f);
+        }
+        // countNum rises once per finished move. This waits for every circle.
+        while (countNum != circles.Length) {
+            yield return new WaitForEndOfFrame();
+        }
+
+        // The rings rise to z -483 and fade over 1 s. OnShow starts 0.2 s in, overlapping the
+        // fade.
+        yield return new WaitForSeconds(0.2f);
+        for (int i = 0; i < circles.Length; i++){
+            Transform t = circles[i];
+            m_spawPos = t.localPosition;
+            m_spawPos.z = -483f;
+            t.DOLocalMove(m_spawPos, 1);
+            t.GetComponent<SpriteRenderer>().DOFade(0, 1);
+        }
+
+        yield return new WaitForSeconds(0.2f);
+        StartCoroutine(PicsEffectMgr.me.OnShow());
+    }
+
+    public void StopShow() {
+        if (isShowing)
+        {
+            // Only coroutines are stopped. Tweens already running keep going on the now inactive
+            // circles.
+            StopAllCoroutines();
+        }
+        isShowing = false;
+
+        for (int i = 0; i < circles.Length; i++)
+        {
+            circles[i].gameObject.SetActive(false);
+        }
+    }
+
+    int countNum;
+
+}

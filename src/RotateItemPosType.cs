@@ -1,0 +1,12 @@
+public enum RotateItemPosType
+{
+    DOWN,
+    UP,
+    MOVING
+}
+
+public enum RotateItemTween
+{
+    Up,
+    Down,
+}
