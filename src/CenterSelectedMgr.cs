@@ -1,4 +1,5 @@
 using DG.Tweening;
+using LordeTra.MettingPro;
 using UnityEngine;
 
 /// <summary>

@@ -115,6 +115,11 @@ public struct PQMEETING_DATA
     [MarshalAs(UnmanagedType.ByValArray,SizeConst = 5)]
     private PMBoundingBoxWidthCached[] _bbox_cached;
 
+    public int boxSize;
+    public int imageSize;
+    [MarshalAs(UnmanagedType.ByValArray, SizeConst = 6220800)]
+    public byte[] pmData;
+
     /// <summary>
     /// Never returns null. An index out of range, or an array that is missing, yields a blank box.
     /// </summary>

@@ -1,5 +1,6 @@
 using DG.Tweening;
 using LitJson;
+using LordeTra;
 using LordeTra.Command;
 using LordeTra.MettingPro;
 using System.Collections;

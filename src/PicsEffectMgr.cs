@@ -728,6 +728,9 @@ public class PicsEffectMgr : MonoBehaviour
 
     public void CossApla()
     {
-
+        foreach (RotateItem t in allRotateItems)
+        {
+            t.DOCossAlpha();
+        }
     }
 }

@@ -86,6 +86,7 @@ namespace LordeTra.MettingPro
             if (!string.IsNullOrEmpty(tableSerialNum))
             {
                 tableId = int.Parse(tableSerialNum);
+                SetDefaultFiles();
                 // The id is written to PlayerPrefs only when it changed, which avoids a disk write
                 // on every start.
                 string oldTableId = PlayerPrefs.GetString("pq_table_id");

@@ -1,0 +1,8 @@
+namespace LordeTra.Command
+{
+    public class ClientInfo
+    {
+        public string name;
+        public string phoneid;
+    }
+}

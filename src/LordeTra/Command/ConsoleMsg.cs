@@ -1,0 +1,8 @@
+namespace LordeTra.Command
+{
+    public class ConsoleMsg
+    {
+        public string command;
+        public string id;
+    }
+}

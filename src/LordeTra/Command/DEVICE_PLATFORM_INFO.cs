@@ -1,0 +1,6 @@
+namespace LordeTra.Command
+{
+    public class DEVICE_PLATFORM_INFO
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace LordeTra.Command
+{
+    public class PhoneCommandMsg
+    {
+        public string status;
+        public int id;
+    }
+}
