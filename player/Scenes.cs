@@ -78,7 +78,7 @@ public static class Scenes
         Camera mainCamera = MakeCamera("Main Camera", true);
         Camera effectCamera = MakeCamera("Effect Camera", false);
         effectCamera.orthographic = true;
-        effectCamera.orthographicSize = 54;
+        effectCamera.orthographicSize = 10;
 
         // The desk: Unity's 10x10 plane, tagged Desk; the phone effect lies on it.
         GameObject deskGo = Make("Desk", null);

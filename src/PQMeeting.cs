@@ -56,7 +56,7 @@ public struct PMCalibrationInfo
 }
 
 [StructLayout(LayoutKind.Sequential)]
-internal class PMBoundingBoxWidthCached
+internal struct PMBoundingBoxWidthCached
 {
     public int id;
     public float x;

@@ -34,4 +34,37 @@ public class BootTests
             Assert.Empty(Processes.StartedIn(table.folder));
         }
     }
+
+    [Fact]
+    public void AdapterAndNginxStartFromTheProgramFolder()
+    {
+        using (Table table = new Table(serverFiles: true))
+        {
+            try
+            {
+                Host.LoadScene(0);
+                Assert.True(table.RunUntil(() => Processes.StartedIn(table.folder).Count == 2));
+                Assert.True(table.RunUntil(() => Host.loadedScene == 1 && LordeTra.MettingPro.NetManager.me.PqmlSockets != null && LordeTra.MettingPro.NetManager.me.PqmlSockets.Count == 1 && LordeTra.MettingPro.NetManager.me.PqmlSockets[0].isOnline, 0.05f, 20000));
+                string picture = null;
+                Assert.True(table.RunUntil(() => (picture = Fetch("http://127.0.0.1:3393/789456123/default_01.png")) != null));
+                Assert.Contains("IHDR", picture);
+            }
+            finally
+            {
+                Processes.KillAll(table.folder);
+            }
+        }
+    }
+
+    static string Fetch(string url)
+    {
+        try
+        {
+            using (var web = new System.Net.WebClient()) return web.DownloadString(url);
+        }
+        catch (System.Net.WebException)
+        {
+            return null;
+        }
+    }
 }

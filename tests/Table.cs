@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -32,6 +33,10 @@ public sealed class Table : IDisposable
         if (tracker != null) File.WriteAllText(Path.Combine(folder, "tracker.txt"), tracker);
         Environment.CurrentDirectory = folder;
         Host.Reset();
+        // A new run of the program: its process-wide singletons start afresh.
+        foreach (Type type in new[] { typeof(PQMeeting), typeof(LordeTra.MettingPro.NetManager) })
+            foreach (FieldInfo field in type.GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+                if (field.FieldType == type) field.SetValue(null, null);
         Host.Logged += Log;
         Scenes.Register();
     }

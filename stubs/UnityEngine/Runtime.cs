@@ -188,14 +188,29 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>Dependencies come from each bundle's text manifest, "&lt;bundle&gt;.manifest".</summary>
+    /// <summary>
+    /// Dependencies come from each bundle's text manifest, "&lt;bundle&gt;.manifest", which lists the
+    /// direct ones; GetAllDependencies follows them, as Unity's returns the indirect ones too.
+    /// </summary>
     public sealed class AssetBundleManifest : Object
     {
         readonly string folder;
         internal AssetBundleManifest(string folder) { this.folder = folder; }
         public string[] GetAllDependencies(string bundleName)
         {
-            return AssetBundle.ManifestList(Path.Combine(folder, bundleName + ".manifest"), "Dependencies:").Select(Path.GetFileName).ToArray();
+            List<string> all = new List<string>();
+            AddDependencies(bundleName, bundleName, all);
+            return all.ToArray();
+        }
+
+        void AddDependencies(string root, string bundleName, List<string> all)
+        {
+            foreach (string dep in AssetBundle.ManifestList(Path.Combine(folder, bundleName + ".manifest"), "Dependencies:").Select(Path.GetFileName))
+                if (dep != root && !all.Contains(dep))
+                {
+                    all.Add(dep);
+                    AddDependencies(root, dep, all);
+                }
         }
     }
 }

@@ -1,0 +1,116 @@
+using System.IO;
+using System.Linq;
+using LordeTra.Command;
+using LordeTra.MettingPro;
+using UnityEngine;
+using Xunit;
+
+public class LinkTests
+{
+    static Table Start(out Adapter adapter)
+    {
+        Table table = new Table();
+        adapter = new Adapter(table.folder);
+        Host.LoadScene(1);
+        Assert.True(table.RunUntil(() => NetManager.me.PqmlSockets != null && NetManager.me.PqmlSockets.Count == 1 && NetManager.me.PqmlSockets[0].isOnline));
+        return table;
+    }
+
+    [Fact]
+    public void TableSendsItsIdAndReconnects()
+    {
+        Adapter adapter;
+        using (Table table = Start(out adapter))
+        {
+            Assert.True(table.RunUntil(() => adapter.Printed("table id 789456123 name")));
+            adapter.Dispose();
+            table.Run(1f);
+            adapter = new Adapter(table.folder);
+            Assert.True(table.RunUntil(() => adapter.Printed("table id 789456123"), 0.1f));
+            adapter.Dispose();
+        }
+    }
+
+    [Fact]
+    public void PadCommandsCountOnlyFromThePadThatSentItsName()
+    {
+        Adapter adapter;
+        using (Table table = Start(out adapter))
+        using (adapter)
+        using (Client pad = adapter.Connect())
+        using (Client other = adapter.Connect())
+        {
+            int handled = 0;
+            PQMLSocket.ParseCommad count = c => handled += c.msgId;
+            PQMLSocket.parsePadCommadEvent += count;
+            try
+            {
+                pad.Send("{\"msgType\":2,\"msgId\":0,\"msg\":{\"name\":\"Pad\"}}");
+                Assert.True(table.RunUntil(() => ClientConnectInfo.instance.clientTextName.text == "Pad"));
+                other.Send("{\"msgType\":2,\"msgId\":100,\"msg\":{\"command\":\"x\"}}");
+                pad.Send("{\"msgType\":2,\"msgId\":7,\"msg\":{\"command\":\"x\"}}");
+                Assert.True(table.RunUntil(() => handled != 0));
+                table.Run(0.5f);
+                Assert.Equal(7, handled);
+            }
+            finally
+            {
+                PQMLSocket.parsePadCommadEvent -= count;
+            }
+        }
+    }
+
+    [Fact]
+    public void PhoneNameStandingRemoveAndOffline()
+    {
+        Adapter adapter;
+        using (Table table = Start(out adapter))
+        using (adapter)
+        using (Client phone = adapter.Connect())
+        using (Client second = adapter.Connect())
+        {
+            ClientConnectInfo info = ClientConnectInfo.instance;
+            phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");
+            Assert.True(table.RunUntil(() => PhoneMgr.me.getImeiNumer == "imei1"));
+            Assert.Equal("Ann", info.clientTextName.text);
+            Assert.Equal("link_ok", info.image.sprite.name);
+            phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"standing\":0}}");
+            Assert.True(table.RunUntil(() => PhoneMgr.me.phoneStanding));
+            phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"removephone\":\"other\"}}");
+            phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"standing\":1}}");
+            Assert.True(table.RunUntil(() => !PhoneMgr.me.phoneStanding));
+            Assert.Equal("imei1", PhoneMgr.me.getImeiNumer);
+
+            second.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"name\":\"Bob\",\"phoneid\":\"imei2\"}}");
+            Assert.True(table.RunUntil(() => PhoneMgr.me.getImeiNumer == "imei2"));
+            phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"offline\":1}}");
+            table.Run(0.5f);
+            Assert.Equal("link_ok", info.image.sprite.name);
+            second.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"offline\":1}}");
+            Assert.True(table.RunUntil(() => info.image.sprite.name == "link_lost"));
+            Assert.Null(PhoneMgr.me.getImeiNumer);
+        }
+    }
+
+    [Fact]
+    public void DefaultFilesFirstRunResetAndSave()
+    {
+        using (Table table = new Table())
+        {
+            string tableDir = table.InFolder("nginx/html/img/789456123"), defaults = table.InFolder("DefaultContent");
+            Host.LoadScene(1);
+            table.Run(0.5f);
+            Assert.Equal(8, Directory.GetFiles(tableDir).Length);
+            File.WriteAllText(Path.Combine(tableDir, "upload.png"), "x");
+            File.Delete(Path.Combine(tableDir, "default_01.png"));
+            bool called = false;
+            NetManager.me.SetDefaultFiles(null, true, () => called = true);
+            Assert.True(called);
+            Assert.Equal(Directory.GetFiles(defaults).Select(Path.GetFileName), Directory.GetFiles(tableDir).Select(Path.GetFileName));
+            File.WriteAllText(Path.Combine(tableDir, "upload.png"), "x");
+            NetManager.me.SetDefaultFiles("save", true);
+            Assert.Equal(9, Directory.GetFiles(defaults).Length);
+            Assert.True(File.Exists(Path.Combine(defaults, "upload.png")));
+        }
+    }
+}
