@@ -47,7 +47,7 @@ public class CameraTests
         {
             Host.LoadScene(1);
             table.Run(3.2f);
-            Assert.True(table.RunUntil(() => PQMeeting.instance.get_init_status != 0 || tracker == "init 0\n"));
+            Assert.True(table.RunUntil(() => PQMeeting.instance.get_init_status != -999));
             table.Run(2.2f);
             Assert.True(ClientConnectInfo.instance.connectTip.activeSelf);
             Assert.Equal(tip, ClientConnectInfo.instance.tipText.text);

@@ -59,6 +59,10 @@ namespace PqTableServer
 
         public static int Main(string[] args)
         {
+            // Started as "<folder>\pqtable_server.exe" (EntryBoot's Windows path under MONO_IOMAP),
+            // Mono takes the folder's parent as the application base: LitJSON is found beside the exe.
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+                System.Reflection.Assembly.LoadFrom(Path.Combine(Environment.CurrentDirectory, new System.Reflection.AssemblyName(e.Name).Name + ".dll"));
             PqTableServer server;
             try
             {
