@@ -26,7 +26,7 @@ public sealed class Table : IDisposable
         foreach (string file in Directory.GetFiles(build, "*", SearchOption.AllDirectories))
         {
             string rel = file.Substring(build.Length).TrimStart('/');
-            if (!rel.StartsWith("Config") && !rel.StartsWith("DefaultContent") && !(serverFiles && (rel.StartsWith("nginx") || rel == "pqtable_server.exe"))) continue;
+            if (!rel.StartsWith("Config") && !rel.StartsWith("DefaultContent") && !(serverFiles && (rel.StartsWith("nginx") || rel == "pqtable_server.exe" || rel == "LitJSON.dll"))) continue;
             Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, rel)));
             File.Copy(file, Path.Combine(folder, rel));
         }

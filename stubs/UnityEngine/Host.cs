@@ -31,6 +31,7 @@ namespace UnityEngine
         static readonly List<Object> destroyQueue = new List<Object>();
         static readonly Dictionary<string, MethodInfo> methods = new Dictionary<string, MethodInfo>();
         static int building;
+        static bool endOfFrame;
         internal static AsyncOperation pendingLoad;
         internal static int pendingScene;
 
@@ -114,8 +115,10 @@ namespace UnityEngine
                 if (!c.done && !(c.wait is WaitForEndOfFrame)) Resume(c);
             foreach (Behaviour b in Behaviours())
                 if (b.started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate");
+            endOfFrame = true;
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && c.wait is WaitForEndOfFrame) Resume(c);
+            endOfFrame = false;
             foreach (Object o in destroyQueue.ToArray()) if (o) DestroyNow(o);
             destroyQueue.Clear();
             if (pendingLoad != null)
@@ -350,7 +353,8 @@ namespace UnityEngine
                         continue;
                     }
                     c.wait = cur;
-                    c.waitFrame = Time.frameCount;
+                    // A WaitForEndOfFrame yielded before this frame's end resumes at it.
+                    c.waitFrame = cur is WaitForEndOfFrame && !endOfFrame ? Time.frameCount - 1 : Time.frameCount;
                     if (cur is WaitForSeconds) c.waitUntil = Time.time + ((WaitForSeconds)cur).seconds;
                     return;
                 }

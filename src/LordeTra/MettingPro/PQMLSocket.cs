@@ -138,9 +138,9 @@ namespace LordeTra.MettingPro
             {
                 IPAddress ipAddr = IPAddress.Parse(m_ip);
                 IPEndPoint ipEndPoint = new IPEndPoint(ipAddr, m_port);
-                tcpClient.Client.BeginConnect(ipEndPoint, new AsyncCallback(EndConnect), tcpClient.Client);
                 sendFlag = false;
                 isConnecting = true;
+                tcpClient.Client.BeginConnect(ipEndPoint, new AsyncCallback(EndConnect), tcpClient.Client);
             }
             catch (Exception e)
             {
