@@ -44,7 +44,7 @@ public class BootTests
             {
                 Host.LoadScene(0);
                 Assert.True(table.RunUntil(() => Processes.StartedIn(table.folder).Count == 2));
-                Assert.True(table.RunUntil(() => Host.loadedScene == 1 && LordeTra.MettingPro.NetManager.me.PqmlSockets != null && LordeTra.MettingPro.NetManager.me.PqmlSockets.Count == 1 && LordeTra.MettingPro.NetManager.me.PqmlSockets[0].isOnline, 0.05f, 20000));
+                Assert.True(table.RunUntil(() => Host.loadedScene == 1 && Table.Linked(), 0.05f, 20000));
                 using (Client phone = new Client(3390))
                 {
                     phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");

@@ -12,7 +12,7 @@ public class LinkTests
         Table table = new Table();
         adapter = new Adapter(table.folder);
         Host.LoadScene(1);
-        Assert.True(table.RunUntil(() => NetManager.me.PqmlSockets != null && NetManager.me.PqmlSockets.Count == 1 && NetManager.me.PqmlSockets[0].isOnline));
+        Assert.True(table.RunUntil(Table.Linked));
         return table;
     }
 

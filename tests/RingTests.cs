@@ -12,7 +12,7 @@ public class RingTests
     static void StandingPhone(Table table, Client phone)
     {
         Host.LoadScene(1);
-        Assert.True(table.RunUntil(() => NetManager.me.PqmlSockets != null && NetManager.me.PqmlSockets.Count == 1 && NetManager.me.PqmlSockets[0].isOnline));
+        Assert.True(table.RunUntil(Table.Linked));
         phone.Send(Phone + "{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");
         phone.Send(Phone + "{\"standing\":0}}");
         Assert.True(table.RunUntil(() => PhoneMgr.me.phoneStanding && CameraDeviceMgr.instance.media.gameObject.activeSelf));

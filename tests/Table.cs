@@ -66,6 +66,13 @@ public sealed class Table : IDisposable
         return true;
     }
 
+    /// <summary>The table's link to the adapter is up.</summary>
+    public static bool Linked()
+    {
+        var sockets = LordeTra.MettingPro.NetManager.me.PqmlSockets;
+        return sockets != null && sockets.Count == 1 && sockets[0].isOnline;
+    }
+
     public static T Find<T>(string name) where T : Component
     {
         return Resources.FindObjectsOfTypeAll<T>().FirstOrDefault(c => c.name == name);
