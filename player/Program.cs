@@ -27,7 +27,14 @@ public static class Program
         while (!Host.quitRequested)
         {
             string line;
-            if (lines.TryTake(out line)) HandleInput(line.Trim());
+            try
+            {
+                if (lines.TryTake(out line)) HandleInput(line.Trim());
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("bad input: " + e.Message);
+            }
             double now = clock.Elapsed.TotalSeconds;
             Host.Frame((float)(now - last));
             last = now;

@@ -196,6 +196,7 @@ public static class Scenes
         panel.selfName = UI<InputField>("SelfNameInput", panel.transform, new Vector2(0, 200), new Vector2(400, 60));
         panel.selfName.textComponent = Label("SelfNameText", panel.selfName.transform, Vector2.zero);
         panel.editBtn = MakeButton("EditBtn", panel.transform, new Vector2(300, 200), panel.HandleEditorBtn);
+        panel.editBtn.image.sprite = panel.sprites[0];
         MakeButton("CloseBtn", panel.transform, new Vector2(500, 350), panel.HandleClosePanel);
         MakeButton("QuitBtn", panel.transform, new Vector2(0, -300), panel.HandleQuitBtn);
         info.settingPanel = panel;
