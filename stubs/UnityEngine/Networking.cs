@@ -25,7 +25,6 @@ namespace UnityEngine.Networking
         public string url { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         volatile bool m_Done;
         public bool isDone { get { return m_Done; } }
 
@@ -40,7 +39,6 @@ namespace UnityEngine.Networking
                 long code;
                 downloadHandler.bytes = Fetch(url, out err, out code);
                 error = err;
-                responseCode = code;
                 m_Done = true;
                 op.progress = 1;
                 op.isDone = true;
@@ -98,7 +96,7 @@ namespace UnityEngine
     {
         public string url { get; private set; }
         public string error { get; private set; }
-        public byte[] bytes { get; private set; }
+        byte[] bytes;
         volatile bool m_Done;
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }

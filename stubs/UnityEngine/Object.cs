@@ -61,7 +61,6 @@ namespace UnityEngine
         [NonSerialized] internal bool keepOnLoad;
         bool m_Active = true;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
@@ -127,7 +126,6 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
         public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c)); }
-        public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -189,8 +187,6 @@ namespace UnityEngine
         }
         public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
         public void CancelInvoke() { Host.CancelInvoke(this, null); }
-        public bool IsInvoking(string methodName) { return Host.IsInvoking(this, methodName); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class UnityException : Exception
@@ -220,7 +216,6 @@ namespace UnityEngine
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public Transform Find(string n) { return children.FirstOrDefault(c => c.name == n); }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays)
@@ -263,10 +258,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale { get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); } }
 
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;
@@ -282,8 +273,6 @@ namespace UnityEngine
 
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
         public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v + position) - InverseTransformPoint(position); }
-        public Vector3 TransformDirection(Vector3 v) { return rotation * v; }
-        public Vector3 InverseTransformDirection(Vector3 v) { return Quaternion.Inverse(rotation) * v; }
 
         public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
         {
@@ -373,7 +362,6 @@ namespace UnityEngine
             map[src] = go;
             map[src.transform] = go.transform;
             go.tag = src.tag;
-            go.layer = src.layer;
             go.transform.CopyFrom(src.transform);
             if (!src.activeSelf) go.SetActive(false);
             foreach (Component c in src.components)

@@ -54,8 +54,7 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-        public static bool fullScreen { get; private set; }
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
     public class Texture : Object
@@ -64,7 +63,7 @@ namespace UnityEngine
         public virtual int height { get; set; }
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
 
     public class Texture2D : Texture
     {
@@ -81,11 +80,10 @@ namespace UnityEngine
         /// <summary>Keeps the bytes; the frame must be as long as the size and format ask.</summary>
         public void LoadRawTextureData(byte[] bytes)
         {
-            int need = width * height * (format == TextureFormat.RGB24 ? 3 : format == TextureFormat.Alpha8 ? 1 : 4);
+            int need = width * height * (format == TextureFormat.RGB24 ? 3 : 4);
             if (bytes == null || bytes.Length < need) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
             data = bytes;
         }
-        public byte[] GetRawTextureData() { return data; }
         public void Apply() { }
     }
 
@@ -106,7 +104,6 @@ namespace UnityEngine
         }
         public Material() { }
         public void SetColor(string property, Color value) { if (property == "_Color") color = value; }
-        public Color GetColor(string property) { return color; }
     }
 
     public class Renderer : Component
@@ -138,7 +135,6 @@ namespace UnityEngine
     public sealed class MeshFilter : Component
     {
         public Mesh mesh;
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public sealed class Sprite : Object { }

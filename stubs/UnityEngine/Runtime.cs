@@ -82,7 +82,6 @@ namespace UnityEngine
         internal static void Reload() { values = null; }
         public static string GetString(string key, string defaultValue = "") { string v; return Values.TryGetValue(key, out v) ? v : defaultValue; }
         public static void SetString(string key, string value) { Values[key] = value; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
         public static void Save()
         {
             File.WriteAllLines(file, Values.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value ?? "")), Encoding.UTF8);
@@ -92,7 +91,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Host.Log(message == null ? "Null" : message.ToString()); }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log("Error: " + message); }
         public static void LogException(Exception e) { Log("Exception: " + e); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
@@ -134,7 +132,6 @@ namespace UnityEngine
     public sealed class AssetBundleRequest : AsyncOperation
     {
         public Object[] allAssets { get; internal set; }
-        public Object asset { get { return allAssets.FirstOrDefault(); } }
     }
 
     /// <summary>
