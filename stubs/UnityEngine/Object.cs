@@ -41,15 +41,10 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object { return Host.ActiveComponents().OfType<T>().ToArray(); }
 
-        public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Clone(original, null, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, false, null, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Cloner.Clone(original, parent, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return (T)Cloner.Clone(original, null, false, position, rotation);
+            return (T)Cloner.Clone(original, null, position, rotation);
         }
     }
 
@@ -327,15 +322,8 @@ namespace UnityEngine
     /// </summary>
     static class Cloner
     {
-        internal static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        internal static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot)
         {
-            if (!(original is GameObject) && !(original is Component))
-            {
-                Object o = (Object)Activator.CreateInstance(original.GetType(), true);
-                CopyFields(original, o, new Dictionary<Object, Object>());
-                o.name = original.name + "(Clone)";
-                return o;
-            }
             GameObject src = original as GameObject ?? ((Component)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy;
@@ -350,7 +338,7 @@ namespace UnityEngine
                     copy.transform.position = pos.Value;
                     copy.transform.rotation = rot.Value;
                 }
-                if (parent != null) copy.transform.SetParent(parent, worldStays);
+                if (parent != null) copy.transform.SetParent(parent, false);
             }
             Host.AwakeTree(copy);
             return original is GameObject ? copy : map[original];

@@ -149,7 +149,6 @@ namespace UnityEngine
 
     public struct CharacterInfo
     {
-        public int index;
         public int advance;
     }
 
@@ -161,7 +160,7 @@ namespace UnityEngine
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
         {
-            info = new CharacterInfo { index = ch, advance = ch < 0x80 ? (size + 1) / 2 : size };
+            info = new CharacterInfo { advance = ch < 0x80 ? (size + 1) / 2 : size };
             return true;
         }
     }

@@ -13,7 +13,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in calls.ToArray()) a(); }
     }
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0, T1, T2>> calls = new List<UnityAction<T0, T1, T2>>();
         public void AddListener(UnityAction<T0, T1, T2> call) { calls.Add(call); }
-        public void RemoveListener(UnityAction<T0, T1, T2> call) { calls.Remove(call); }
         public void RemoveAllListeners() { calls.Clear(); }
         public void Invoke(T0 a, T1 b, T2 c) { foreach (UnityAction<T0, T1, T2> x in calls.ToArray()) x(a, b, c); }
     }
@@ -73,7 +71,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Font font = new Font("Arial");
-        public int fontSize = 14;
     }
 
     public class Selectable : MonoBehaviour
