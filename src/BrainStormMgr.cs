@@ -304,7 +304,7 @@ public class BrainStormMgr : MonoBehaviour
     }
     /// <summary>
     /// Once a bubble has scaled in, its message also goes to the list, and the next queued bubble
-    /// may start.
+    /// may start while fewer than six show.
     /// </summary>
     void OnFinishScale(BubbleItem item, PadSayHelloMsg b_Msg)
     {
@@ -313,7 +313,7 @@ public class BrainStormMgr : MonoBehaviour
         PadSayHelloMsg? padMsg = null;
         lock (bubbleMsgQueue)
         {
-            if (bubbleMsgQueue.Count > 0)
+            if (bubbleMsgQueue.Count > 0 && bubblesShowCount < MaxBubbleCount)
             {
                 padMsg = bubbleMsgQueue.Dequeue();
             }

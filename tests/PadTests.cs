@@ -73,7 +73,7 @@ public class PadTests
     }
 
     [Fact]
-    public void BubblesAlternateSidesAndTheSeventhWaitsUntilOneFades()
+    public void BubblesAlternateSidesAndTheSeventhAndEighthWaitInOrderUntilOthersFade()
     {
         using (Table table = new Table("init 1\ndevice 0\ncomputer 0.5 0.5 0.2 0.2 1\n"))
         using (Adapter adapter = new Adapter(table.folder))
@@ -81,7 +81,7 @@ public class PadTests
         {
             RectTransform group = BrainStormMgr.me.bubbleGroupRect;
             Assert.True(table.RunUntil(() => group.anchoredPosition == new Vector2(1920, 1080)));
-            for (int i = 1; i <= 7; i++) pad.Send(Say("add", i, "Idea " + i));
+            for (int i = 1; i <= 8; i++) pad.Send(Say("add", i, "Idea " + i));
             Assert.True(table.RunUntil(() => group.childCount == 1, 0.1f));
             Text first = group.GetComponentInChildren<TypewriterEffect>().getText;
             Assert.True(first.text.Length < 6 && "Idea 1".StartsWith(first.text));
@@ -95,9 +95,11 @@ public class PadTests
             Assert.True(b1.anchoredPosition.x < -600 && b1.anchoredPosition.y > 216 + 300);
             Assert.Equal(new Vector2(384, 216), b6.anchoredPosition);
 
-            Assert.True(table.RunUntil(() => first == null, 0.1f));
-            Assert.True(table.RunUntil(() => group.GetComponentsInChildren<Text>().Any(t => t.text == "Idea 7"), 0.1f));
-            Assert.True(table.RunUntil(() => BrainStormMgr.me.scroll.content.childCount == 7, 0.1f));
+            // The two that waited follow in the order they came, in the bubbles and in the list (newest on top).
+            Assert.True(table.RunUntil(() => BrainStormMgr.me.scroll.content.childCount == 8, 0.1f));
+            table.Run(1f);
+            Assert.Equal(new[] { "Idea 8", "Idea 7" }, group.GetComponentsInChildren<TypewriterEffect>().Reverse().Take(2).Select(t => t.getText.text));
+            Assert.Equal(new[] { -250f, -30f }, Ys(BrainStormMgr.me.scroll.content.GetComponentsInChildren<BrainItem>().OrderBy(b => b.msgId).Skip(6).ToArray()));
         }
     }
 
