@@ -2,7 +2,7 @@
 // - Table side, TCP 127.0.0.1:3392: one table at a time (a newer connection replaces the old). It
 //   sends UTF-8 JSON texts, each followed by "pqend": {"tableid":N,"tablename":S},
 //   {"table":{"sendToId":ID,"message":{...}}} (to that client) and {"table_brocast":{...}} (to all).
-// - Client side, TCP 127.0.0.1:3390 or PQTABLE_CLIENT_PORT: phones and pads send one JSON command a
+// - Client side, TCP 127.0.0.1:3390: phones and pads send one JSON command a
 //   line; each client gets a device id (1..5000) and each line goes to the table with a 6-byte
 //   header (UInt16 device id at 0, UInt16 body length at 4, little-endian), as PQMLSocket reads it.
 //   What the table sends to a client arrives as one JSON text a line.
@@ -25,7 +25,6 @@ namespace PqTableServer
     {
         public const int TablePort = 3392;
         public const int HttpPort = 3391;
-        public const int DefaultClientPort = 3390;
         public const int MaxDeviceId = 5000;
 
         static readonly byte[] EndMark = Encoding.ASCII.GetBytes("pqend");
@@ -39,9 +38,7 @@ namespace PqTableServer
 
         readonly string programFolder;
         readonly object sync = new object();
-        readonly List<Thread> threads = new List<Thread>();
         readonly Dictionary<int, Client> clients = new Dictionary<int, Client>();
-        readonly List<Socket> httpSockets = new List<Socket>();
         TcpListener tableListener;
         TcpListener clientListener;
         TcpListener httpListener;
@@ -50,7 +47,7 @@ namespace PqTableServer
         int lastDeviceId;
         volatile bool stopping;
 
-        public int ClientPort { get; private set; }
+        public int ClientPort { get { return 3390; } }
 
         PqTableServer(string programFolder)
         {
@@ -63,16 +60,7 @@ namespace PqTableServer
             // Mono takes the folder's parent as the application base: LitJSON is found beside the exe.
             AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
                 System.Reflection.Assembly.LoadFrom(Path.Combine(Environment.CurrentDirectory, new System.Reflection.AssemblyName(e.Name).Name + ".dll"));
-            PqTableServer server;
-            try
-            {
-                server = Start(Environment.CurrentDirectory);
-            }
-            catch (Exception e)
-            {
-                Console.WriteLine("pqtable_server cannot start: " + e.Message);
-                return 1;
-            }
+            PqTableServer server = Start(Environment.CurrentDirectory);
             Console.WriteLine("pqtable_server client port " + server.ClientPort);
             Thread.Sleep(Timeout.Infinite);
             return 0;
@@ -80,29 +68,14 @@ namespace PqTableServer
 
         /// <summary>
         /// Binds the table, client and HTTP listeners on 127.0.0.1 and serves on background threads
-        /// until Stop. Throws (with nothing left bound) when a port cannot be had.
+        /// until Stop. Throws when a port cannot be had.
         /// </summary>
         public static PqTableServer Start(string programFolder)
         {
             var server = new PqTableServer(programFolder);
-            int clientPort = DefaultClientPort;
-            string setting = Environment.GetEnvironmentVariable("PQTABLE_CLIENT_PORT");
-            if (!string.IsNullOrEmpty(setting))
-            {
-                clientPort = int.Parse(setting.Trim());
-            }
-            try
-            {
-                server.tableListener = Listen(TablePort);
-                server.clientListener = Listen(clientPort);
-                server.httpListener = Listen(HttpPort);
-            }
-            catch
-            {
-                server.Stop();
-                throw;
-            }
-            server.ClientPort = ((IPEndPoint)server.clientListener.LocalEndpoint).Port;
+            server.tableListener = Listen(TablePort);
+            server.clientListener = Listen(server.ClientPort);
+            server.httpListener = Listen(HttpPort);
             server.Run("table accept", server.AcceptTables);
             server.Run("client accept", server.AcceptClients);
             server.Run("http accept", server.AcceptHttp);
@@ -110,15 +83,14 @@ namespace PqTableServer
         }
 
         /// <summary>
-        /// Closes the listeners and every connection, and waits briefly for the threads to end.
+        /// Closes the listeners, the table connection and the client connections.
         /// </summary>
         public void Stop()
         {
             stopping = true;
-            StopListener(tableListener);
-            StopListener(clientListener);
-            StopListener(httpListener);
-            List<Thread> running;
+            tableListener.Stop();
+            clientListener.Stop();
+            httpListener.Stop();
             lock (sync)
             {
                 CloseSocket(table);
@@ -128,19 +100,6 @@ namespace PqTableServer
                     CloseSocket(client.Socket);
                 }
                 clients.Clear();
-                foreach (Socket socket in httpSockets)
-                {
-                    CloseSocket(socket);
-                }
-                httpSockets.Clear();
-                running = new List<Thread>(threads);
-            }
-            foreach (Thread thread in running)
-            {
-                if (thread != Thread.CurrentThread)
-                {
-                    thread.Join(2000);
-                }
             }
         }
 
@@ -163,39 +122,11 @@ namespace PqTableServer
             return listener;
         }
 
-        static void StopListener(TcpListener listener)
-        {
-            try
-            {
-                if (listener != null)
-                {
-                    listener.Stop();
-                }
-            }
-            catch (Exception)
-            {
-            }
-        }
-
         static void CloseSocket(Socket socket)
         {
-            if (socket == null)
-            {
-                return;
-            }
-            try
-            {
-                socket.Shutdown(SocketShutdown.Both);
-            }
-            catch (Exception)
-            {
-            }
-            try
+            if (socket != null)
             {
                 socket.Close();
-            }
-            catch (Exception)
-            {
             }
         }
 
@@ -215,20 +146,9 @@ namespace PqTableServer
                         Console.WriteLine(name + ": " + e.Message);
                     }
                 }
-                finally
-                {
-                    lock (sync)
-                    {
-                        threads.Remove(Thread.CurrentThread);
-                    }
-                }
             });
             thread.Name = name;
             thread.IsBackground = true;
-            lock (sync)
-            {
-                threads.Add(thread);
-            }
             thread.Start();
         }
 
@@ -325,39 +245,17 @@ namespace PqTableServer
 
         void HandleTableText(string text)
         {
-            if (text.Trim().Length == 0)
+            JsonData json = JsonMapper.ToObject(text);
+            if (json.ContainsKey("tableid"))
             {
-                return;
-            }
-            JsonData json;
-            try
-            {
-                json = JsonMapper.ToObject(text);
-            }
-            catch (Exception)
-            {
-                Log("table sent something that is not JSON: " + text);
-                return;
-            }
-            if (!json.IsObject)
-            {
-                Log("table sent something unknown: " + text);
-            }
-            else if (json.ContainsKey("tableid"))
-            {
-                string name = json.ContainsKey("tablename") && json["tablename"] != null ? json["tablename"].ToString() : "";
+                string name = json.ContainsKey("tablename") ? json["tablename"].ToString() : "";
                 Log("table id " + json["tableid"].ToJson() + " name " + name);
             }
-            else if (json.ContainsKey("table") && json["table"] != null && json["table"].IsObject)
+            else if (json.ContainsKey("table"))
             {
                 JsonData inner = json["table"];
-                int id;
-                if (!inner.ContainsKey("sendToId") || inner["sendToId"] == null || !int.TryParse(inner["sendToId"].ToString(), out id))
-                {
-                    Log("table message without sendToId: " + text);
-                    return;
-                }
-                string message = inner.ContainsKey("message") && inner["message"] != null ? inner["message"].ToJson() : "null";
+                int id = (int)inner["sendToId"];
+                string message = inner["message"].ToJson();
                 Client client;
                 lock (sync)
                 {
@@ -373,7 +271,7 @@ namespace PqTableServer
             }
             else if (json.ContainsKey("table_brocast"))
             {
-                string message = json["table_brocast"] != null ? json["table_brocast"].ToJson() : "null";
+                string message = json["table_brocast"].ToJson();
                 List<Client> all;
                 lock (sync)
                 {
@@ -501,11 +399,6 @@ namespace PqTableServer
         void SendToTable(int deviceId, string line)
         {
             byte[] body = Encoding.UTF8.GetBytes(line);
-            if (body.Length > ushort.MaxValue)
-            {
-                Log(deviceId + " -> table (too long, dropped): " + body.Length + " bytes");
-                return;
-            }
             byte[] frame = new byte[6 + body.Length];
             frame[0] = (byte)(deviceId & 0xff);
             frame[1] = (byte)(deviceId >> 8);
@@ -543,15 +436,6 @@ namespace PqTableServer
             while (!stopping)
             {
                 Socket socket = httpListener.AcceptSocket();
-                lock (sync)
-                {
-                    if (stopping)
-                    {
-                        CloseSocket(socket);
-                        return;
-                    }
-                    httpSockets.Add(socket);
-                }
                 Run("http", () => ServeHttp(socket));
             }
         }
@@ -560,7 +444,6 @@ namespace PqTableServer
         {
             try
             {
-                socket.ReceiveTimeout = 10000;
                 string head = ReadRequestHead(socket);
                 if (head == null)
                 {
@@ -591,10 +474,6 @@ namespace PqTableServer
             }
             finally
             {
-                lock (sync)
-                {
-                    httpSockets.Remove(socket);
-                }
                 CloseSocket(socket);
             }
         }
@@ -625,11 +504,6 @@ namespace PqTableServer
         string PictureList(string path)
         {
             const string prefix = "/fileServer/getPicList_";
-            int query = path.IndexOf('?');
-            if (query >= 0)
-            {
-                path = path.Substring(0, query);
-            }
             if (!path.StartsWith(prefix, StringComparison.Ordinal))
             {
                 return null;
@@ -646,16 +520,8 @@ namespace PqTableServer
             {
                 string device = string.Join("_", parts, 1, parts.Length - 2);
                 relative = device + "/" + parts[parts.Length - 1] + "/";
-                if (!SafeName(device) || !SafeName(parts[parts.Length - 1]))
-                {
-                    return null;
-                }
             }
             else
-            {
-                return null;
-            }
-            if (!SafeName(tableId))
             {
                 return null;
             }
@@ -685,11 +551,6 @@ namespace PqTableServer
             }
             writer.WriteObjectEnd();
             return text.ToString();
-        }
-
-        static bool SafeName(string name)
-        {
-            return name.Length > 0 && name != "." && name != ".." && name.IndexOfAny(new[] { '/', '\\', '\0' }) < 0;
         }
     }
 }
