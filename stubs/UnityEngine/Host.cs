@@ -113,8 +113,6 @@ namespace UnityEngine
             RunInvokes();
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && !(c.wait is WaitForEndOfFrame)) Resume(c);
-            foreach (Behaviour b in Behaviours())
-                if (b.started && b.isActiveAndEnabled && !b.destroyed) Call(b, "LateUpdate");
             endOfFrame = true;
             foreach (Coroutine c in coroutines.ToArray())
                 if (!c.done && c.wait is WaitForEndOfFrame) Resume(c);
@@ -197,7 +195,7 @@ namespace UnityEngine
             if (b != null && building == 0 && !c.gameObject.inAsset && c.gameObject.activeInHierarchy) Wake(b);
         }
 
-        /// <summary>Awake, then OnEnable, for each behaviour of an active hierarchy not yet awake.</summary>
+        /// <summary>Awake for each behaviour of an active hierarchy not yet awake.</summary>
         internal static void AwakeTree(GameObject root)
         {
             if (building > 0 || root.inAsset || !root.activeInHierarchy) return;
@@ -209,7 +207,6 @@ namespace UnityEngine
         {
             b.awoken = true;
             Call(b, "Awake");
-            if (b.enabled && !b.destroyed) Call(b, "OnEnable");
         }
 
         internal static void ActiveChanged(GameObject go, bool nowActive)
@@ -220,21 +217,14 @@ namespace UnityEngine
                 return;
             }
             foreach (Behaviour b in go.GetComponentsInChildren<Behaviour>(true))
-            {
                 StopCoroutines(c => c.owner == b);
-                if (b.awoken && b.enabled) Call(b, "OnDisable");
-            }
         }
 
         /// <summary>Calls a message method such as Awake or Update; an exception is logged as in Unity.</summary>
-        internal static object Call(Component target, string name, bool warnMissing = false)
+        internal static object Call(Component target, string name)
         {
             MethodInfo m = Find(target.GetType(), name);
-            if (m == null)
-            {
-                if (warnMissing) Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + name + " couldn't be called.");
-                return null;
-            }
+            if (m == null) return null;
             try
             {
                 return m.Invoke(target, null);
@@ -288,7 +278,6 @@ namespace UnityEngine
             Behaviour b = c as Behaviour;
             if (b != null)
             {
-                if (b.awoken && b.enabled && c.gameObject.activeInHierarchy) Call(b, "OnDisable");
                 if (b.awoken) Call(b, "OnDestroy");
                 StopCoroutines(x => x.owner == b);
                 CancelInvoke((MonoBehaviour)(b as MonoBehaviour), null);
@@ -327,9 +316,7 @@ namespace UnityEngine
             if (c.owner.destroyed) { c.done = true; coroutines.Remove(c); return; }
             if (w == null || w is WaitForEndOfFrame) { if (Time.frameCount <= c.waitFrame) return; }
             else if (w is WaitForSeconds) { if (Time.time < c.waitUntil) return; }
-            else if (w is Coroutine) { if (!((Coroutine)w).done) return; }
             else if (w is AsyncOperation) { if (!((AsyncOperation)w).isDone) return; }
-            else if (w is CustomYieldInstruction) { if (((CustomYieldInstruction)w).keepWaiting) return; }
             else if (Time.frameCount <= c.waitFrame) return;
             Step(c);
         }
@@ -385,7 +372,7 @@ namespace UnityEngine
                 if (i.owner.destroyed) { invokes.Remove(i); continue; }
                 if (i.rate > 0) i.next += i.rate;
                 else invokes.Remove(i);
-                Call(i.owner, i.method, true);
+                Call(i.owner, i.method);
             }
         }
     }

@@ -1,5 +1,6 @@
 // Engine stand-in (Unity is not rebuilt): UnityWebRequest and WWW do real HTTP off the main thread;
-// WWW.texture is a Texture2D that keeps the bytes (no decoding: the renderer is not rebuilt).
+// WWW.texture is a new Texture2D named after the downloaded file: the bytes are not decoded (the
+// renderer is not rebuilt).
 using System;
 using System.IO;
 using System.Net;
@@ -11,7 +12,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler
     {
         internal byte[] bytes;
-        public byte[] data { get { return bytes; } }
         public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
     }
 
@@ -36,8 +36,7 @@ namespace UnityEngine.Networking
             new Thread(() =>
             {
                 string err;
-                long code;
-                downloadHandler.bytes = Fetch(url, out err, out code);
+                downloadHandler.bytes = Fetch(url, out err);
                 error = err;
                 m_Done = true;
                 op.progress = 1;
@@ -47,10 +46,9 @@ namespace UnityEngine.Networking
         }
 
         /// <summary>One GET: the body, or null with the error text Unity gives.</summary>
-        internal static byte[] Fetch(string url, out string error, out long code)
+        internal static byte[] Fetch(string url, out string error)
         {
             error = null;
-            code = 0;
             try
             {
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
@@ -60,7 +58,6 @@ namespace UnityEngine.Networking
                 using (Stream s = resp.GetResponseStream())
                 using (MemoryStream m = new MemoryStream())
                 {
-                    code = (long)resp.StatusCode;
                     s.CopyTo(m);
                     return m.ToArray();
                 }
@@ -70,8 +67,7 @@ namespace UnityEngine.Networking
                 HttpWebResponse resp = e.Response as HttpWebResponse;
                 if (resp != null)
                 {
-                    code = (long)resp.StatusCode;
-                    error = "HTTP/1.1 " + code + " " + resp.StatusDescription;
+                    error = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.StatusDescription;
                 }
                 else
                 {
@@ -96,7 +92,6 @@ namespace UnityEngine
     {
         public string url { get; private set; }
         public string error { get; private set; }
-        byte[] bytes;
         volatile bool m_Done;
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }
@@ -107,16 +102,13 @@ namespace UnityEngine
             new Thread(() =>
             {
                 string err;
-                long code;
-                bytes = UnityWebRequest.Fetch(url, out err, out code);
+                UnityWebRequest.Fetch(url, out err);
                 error = err;
                 m_Done = true;
             }) { IsBackground = true }.Start();
         }
 
-        public string text { get { return bytes == null ? "" : Encoding.UTF8.GetString(bytes); } }
-
-        /// <summary>A new texture of the downloaded picture, named after its file.</summary>
+        /// <summary>A new texture named after the downloaded file; the bytes are not decoded.</summary>
         public Texture2D texture
         {
             get

@@ -57,7 +57,6 @@ namespace UnityEngine
         bool m_Active = true;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] types)
         {
             this.name = name;
@@ -65,8 +64,6 @@ namespace UnityEngine
             m_Transform.gameObject = this;
             components.Add(m_Transform);
             Host.Register(this);
-            foreach (Type t in types)
-                if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
 
         public Transform transform { get { return m_Transform; } }
@@ -120,7 +117,6 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return components.OfType<T>().FirstOrDefault(); }
-        public Component GetComponent(Type t) { return components.FirstOrDefault(c => t.IsInstanceOfType(c)); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return GetComponentsInChildren<T>(includeInactive).FirstOrDefault(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
@@ -146,7 +142,6 @@ namespace UnityEngine
         public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
         public bool CompareTag(string t) { return m_GameObject.CompareTag(t); }
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
-        public Component GetComponent(Type t) { return m_GameObject.GetComponent(t); }
         public T GetComponentInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
     }
@@ -158,12 +153,7 @@ namespace UnityEngine
         public bool enabled
         {
             get { return m_Enabled; }
-            set
-            {
-                if (m_Enabled == value) return;
-                m_Enabled = value;
-                if (awoken && gameObject.activeInHierarchy) Host.Call(this, value ? "OnEnable" : "OnDisable");
-            }
+            set { m_Enabled = value; }
         }
         public bool isActiveAndEnabled { get { return m_Enabled && gameObject.activeInHierarchy; } }
     }
@@ -172,16 +162,9 @@ namespace UnityEngine
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Host.StartCoroutine(this, routine); }
         public void StopCoroutine(IEnumerator routine) { Host.StopCoroutines(c => c.owner == this && c.root == routine); }
-        public void StopCoroutine(Coroutine routine) { Host.StopCoroutines(c => c == routine); }
         public void StopAllCoroutines() { Host.StopCoroutines(c => c.owner == this); }
-        public void Invoke(string methodName, float time) { Host.AddInvoke(this, methodName, time, -1); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate)
-        {
-            if (repeatRate <= 0.00001f && repeatRate != 0) throw new UnityException("Invoke repeat rate has to be larger than 0.00001F");
-            Host.AddInvoke(this, methodName, time, repeatRate);
-        }
+        public void InvokeRepeating(string methodName, float time, float repeatRate) { Host.AddInvoke(this, methodName, time, repeatRate); }
         public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
-        public void CancelInvoke() { Host.CancelInvoke(this, null); }
     }
 
     public class UnityException : Exception
@@ -189,7 +172,7 @@ namespace UnityEngine
         public UnityException(string message) : base(message) { }
     }
 
-    public enum Space { World, Self }
+    public enum Space { Self }
 
     public class Transform : Component, IEnumerable
     {
@@ -269,12 +252,7 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) { return TransformPoint(v) - TransformPoint(Vector3.zero); }
         public Vector3 InverseTransformVector(Vector3 v) { return InverseTransformPoint(v + position) - InverseTransformPoint(position); }
 
-        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
+        public void Rotate(Vector3 eulers, Space relativeTo) { m_LocalRotation = m_LocalRotation * Quaternion.Euler(eulers); }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {

@@ -67,7 +67,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] data;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
@@ -77,12 +76,11 @@ namespace UnityEngine
         }
         public TextureFormat format { get; private set; }
 
-        /// <summary>Keeps the bytes; the frame must be as long as the size and format ask.</summary>
+        /// <summary>The frame must be as long as the size and format ask; the bytes are not kept.</summary>
         public void LoadRawTextureData(byte[] bytes)
         {
             int need = width * height * (format == TextureFormat.RGB24 ? 3 : 4);
             if (bytes == null || bytes.Length < need) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            data = bytes;
         }
         public void Apply() { }
     }
@@ -110,7 +108,6 @@ namespace UnityEngine
     {
         Material m_Material;
         [NonSerialized] bool ownsMaterial;
-        public bool enabled = true;
 
         public Material sharedMaterial { get { return m_Material; } set { m_Material = value; ownsMaterial = false; } }
 
@@ -155,7 +152,6 @@ namespace UnityEngine
     /// <summary>Glyph advances are plain: half the size for ASCII, the full size for the rest.</summary>
     public sealed class Font : Object
     {
-        public Font() { }
         public Font(string name) { this.name = name; }
         public void RequestCharactersInTexture(string characters, int size = 0, FontStyle style = FontStyle.Normal) { }
         public bool GetCharacterInfo(char ch, out CharacterInfo info, int size)
@@ -165,27 +161,23 @@ namespace UnityEngine
         }
     }
 
-    public class Collider : Component
-    {
-        public bool enabled = true;
-    }
+    public class Collider : Component { }
 
     public sealed class BoxCollider : Collider
     {
-        public Vector3 center = Vector3.zero;
         public Vector3 size = Vector3.one;
     }
 
     public static class Physics
     {
-        /// <summary>The nearest enabled BoxCollider of an active object along the ray.</summary>
+        /// <summary>The nearest BoxCollider of an active object along the ray.</summary>
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
         {
             hitInfo = new RaycastHit();
             float best = float.MaxValue;
-            foreach (BoxCollider box in Host.ActiveComponents().OfType<BoxCollider>().Where(b => b.enabled))
+            foreach (BoxCollider box in Host.ActiveComponents().OfType<BoxCollider>())
             {
-                Vector3 o = box.transform.InverseTransformPoint(ray.origin) - box.center;
+                Vector3 o = box.transform.InverseTransformPoint(ray.origin);
                 Vector3 d = box.transform.InverseTransformVector(ray.direction);
                 float tmin = 0, tmax = maxDistance;
                 if (!Slab(o.x, d.x, box.size.x, ref tmin, ref tmax) || !Slab(o.y, d.y, box.size.y, ref tmin, ref tmax) || !Slab(o.z, d.z, box.size.z, ref tmin, ref tmax))

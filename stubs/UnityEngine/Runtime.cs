@@ -26,15 +26,8 @@ namespace UnityEngine
         internal static void Reset() { deltaTime = time = realtimeSinceStartup = 0; frameCount = 0; }
     }
 
-    public enum KeyCode
-    {
-        None = 0, Backspace = 8, Tab = 9, Return = 13, Escape = 27, Space = 32,
-        Alpha0 = 48, Alpha1, Alpha2, Alpha3, Alpha4, Alpha5, Alpha6, Alpha7, Alpha8, Alpha9,
-        A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        Delete = 127, UpArrow = 273, DownArrow, RightArrow, LeftArrow,
-        F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        RightShift = 303, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt
-    }
+    /// <summary>The keys the program reads, with Unity's values (a host may give a key by number).</summary>
+    public enum KeyCode { Escape = 27, R = 114, LeftShift = 304 }
 
     /// <summary>Keys come from the host: pressed in a frame, they are down and held in that frame.</summary>
     public static class Input
@@ -140,7 +133,6 @@ namespace UnityEngine
     /// </summary>
     public sealed class AssetBundle : Object
     {
-        string path;
         Object[] assets;
 
         public static AssetBundle LoadFromFile(string path)
@@ -150,7 +142,7 @@ namespace UnityEngine
                 Debug.LogError("Unable to open archive file: " + path);
                 return null;
             }
-            AssetBundle b = new AssetBundle { path = path, name = Path.GetFileName(path) };
+            AssetBundle b = new AssetBundle { name = Path.GetFileName(path) };
             List<Object> list = new List<Object>();
             if (b.name == Path.GetFileName(Path.GetDirectoryName(path)))
                 list.Add(new AssetBundleManifest(Path.GetDirectoryName(path)) { name = "AssetBundleManifest" });

@@ -90,7 +90,6 @@ namespace UnityEngine.UI
     {
         public Text textComponent;
         string m_Text = "";
-        [NonSerialized] internal bool focused;
 
         public string text
         {
@@ -102,9 +101,7 @@ namespace UnityEngine.UI
             }
         }
 
-        public void ActivateInputField() { if (isActiveAndEnabled) focused = true; }
-        public override void Select() { if (isActiveAndEnabled) focused = true; }
-        void OnDisable() { focused = false; }
+        public void ActivateInputField() { }
     }
 
     public class ScrollRect : MonoBehaviour
