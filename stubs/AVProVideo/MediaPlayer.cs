@@ -5,11 +5,11 @@ using UnityEngine.Events;
 
 namespace RenderHeads.Media.AVProVideo
 {
-    public enum ErrorCode { None, LoadFailed, DecodeFailed }
+    public enum ErrorCode { None }
 
     public class MediaPlayerEvent : UnityEvent<MediaPlayer, MediaPlayerEvent.EventType, ErrorCode>
     {
-        public enum EventType { MetaDataReady, ReadyToPlay, Started, FirstFrameReady, FinishedPlaying, Closing, Error }
+        public enum EventType { FirstFrameReady, FinishedPlaying }
     }
 
     public interface IMediaControl

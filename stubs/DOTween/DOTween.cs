@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease { Unset, Linear, InQuad, OutQuad, InOutQuad, InBack, OutBack }
+    public enum Ease { Linear, OutQuad, OutBack }
 
     public delegate void TweenCallback();
 
@@ -40,9 +40,6 @@ namespace DG.Tweening
             switch (e)
             {
                 case Ease.Linear: return t;
-                case Ease.InQuad: return t * t;
-                case Ease.InOutQuad: return t < 0.5f ? 2 * t * t : 1 - 2 * (1 - t) * (1 - t);
-                case Ease.InBack: return t * t * ((s + 1) * t - s);
                 case Ease.OutBack: t -= 1; return t * t * ((s + 1) * t + s) + 1;
                 default: return 1 - (1 - t) * (1 - t);
             }
@@ -62,18 +59,12 @@ namespace DG.Tweening
         static readonly List<Tween> tweens = new List<Tween>();
         static TweenTicker ticker;
 
-        /// <summary>Kills the tweens of a target without completing them; returns how many.</summary>
-        public static int Kill(object targetOrId, bool complete = false)
+        /// <summary>Kills the tweens of a target without completing them.</summary>
+        public static void Kill(object targetOrId)
         {
-            int n = 0;
             foreach (Tween t in tweens.ToArray())
                 if (ReferenceEquals(t.target, targetOrId))
-                {
                     tweens.Remove(t);
-                    if (complete) { t.apply(1); if (t.onComplete != null) t.onComplete(); }
-                    n++;
-                }
-            return n;
         }
 
         internal static Tweener To<T>(object target, Func<T> getter, Action<T> setter, T end, float duration, Func<T, T, float, T> lerp)

@@ -9,6 +9,7 @@
  * Unknown lines are ignored. No file: no camera (PMInit and PMCheckDevice give -1, no boxes).
  * Build: gcc -shared -fPIC -o libPQMeeting_1080.so PQMeeting_1080.c
  */
+#include <locale.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -17,7 +18,8 @@
 #define PM_CACHED_COUNT 5
 #define PM_IMAGE_SIZE (1920 * 1080 * 3)
 
-/* Mirrors the C# declarations in src/PQMeeting.cs (LayoutKind.Sequential, natural alignment). */
+/* Mirrors the C# declarations in src/PQMeeting.cs (LayoutKind.Sequential, natural alignment).
+ * PMProcessT fills only the fields the player reads and leaves the rest zero. */
 typedef struct
 {
     void *rgba;
@@ -92,93 +94,8 @@ typedef struct
     int computerStatus;
 } TrackerInput;
 
-static int frameCounter = 0;
-
-/* Parses one decimal number ("-0.25", "3", "1e-2") without the C library's locale. */
-static int read_number(const char **text, double *value)
-{
-    const char *p = *text;
-    double result = 0.0;
-    double scale = 1.0;
-    int sign = 1;
-    int digits = 0;
-
-    while (*p == ' ' || *p == '\t')
-    {
-        p++;
-    }
-    if (*p == '-' || *p == '+')
-    {
-        sign = (*p == '-') ? -1 : 1;
-        p++;
-    }
-    while (*p >= '0' && *p <= '9')
-    {
-        result = result * 10.0 + (*p - '0');
-        digits++;
-        p++;
-    }
-    if (*p == '.')
-    {
-        p++;
-        while (*p >= '0' && *p <= '9')
-        {
-            scale /= 10.0;
-            result += (*p - '0') * scale;
-            digits++;
-            p++;
-        }
-    }
-    if (digits == 0)
-    {
-        return 0;
-    }
-    if (*p == 'e' || *p == 'E')
-    {
-        const char *e = p + 1;
-        int expSign = 1;
-        int exponent = 0;
-        if (*e == '-' || *e == '+')
-        {
-            expSign = (*e == '-') ? -1 : 1;
-            e++;
-        }
-        if (*e >= '0' && *e <= '9')
-        {
-            while (*e >= '0' && *e <= '9')
-            {
-                exponent = exponent * 10 + (*e - '0');
-                e++;
-            }
-            while (exponent-- > 0)
-            {
-                result = (expSign > 0) ? result * 10.0 : result / 10.0;
-            }
-            p = e;
-        }
-    }
-    if (*p != '\0' && *p != ' ' && *p != '\t' && *p != '\r' && *p != '\n')
-    {
-        return 0;
-    }
-    *value = sign * result;
-    *text = p;
-    return 1;
-}
-
-/* Reads count numbers after the keyword; returns 1 only when all of them are there. */
-static int read_numbers(const char *text, double *values, int count)
-{
-    int i;
-    for (i = 0; i < count; i++)
-    {
-        if (!read_number(&text, &values[i]))
-        {
-            return 0;
-        }
-    }
-    return 1;
-}
+/* Mono starts in the user's locale; the file's fractions are read in the C locale's format. */
+static locale_t c_locale;
 
 static const char *after_keyword(const char *line, const char *keyword)
 {
@@ -195,6 +112,7 @@ static void read_input(TrackerInput *input)
     const char *path = getenv("PQMEETING_INPUT");
     char line[512];
     FILE *file;
+    locale_t previous;
 
     memset(input, 0, sizeof(*input));
     if (path == NULL || path[0] == '\0')
@@ -207,6 +125,11 @@ static void read_input(TrackerInput *input)
         return;
     }
     input->found = 1;
+    if (c_locale == (locale_t)0)
+    {
+        c_locale = newlocale(LC_ALL_MASK, "C", (locale_t)0);
+    }
+    previous = uselocale(c_locale);
     while (fgets(line, sizeof(line), file) != NULL)
     {
         const char *start = line;
@@ -217,24 +140,25 @@ static void read_input(TrackerInput *input)
         {
             start++;
         }
-        if ((rest = after_keyword(start, "init")) != NULL && read_numbers(rest, v, 1))
+        if ((rest = after_keyword(start, "init")) != NULL && sscanf(rest, "%lf", &v[0]) == 1)
         {
             input->hasInit = 1;
             input->init = (int)v[0];
         }
-        else if ((rest = after_keyword(start, "device")) != NULL && read_numbers(rest, v, 1))
+        else if ((rest = after_keyword(start, "device")) != NULL && sscanf(rest, "%lf", &v[0]) == 1)
         {
             input->hasDevice = 1;
             input->device = (int)v[0];
         }
-        else if ((rest = after_keyword(start, "phone")) != NULL && read_numbers(rest, v, 3))
+        else if ((rest = after_keyword(start, "phone")) != NULL && sscanf(rest, "%lf %lf %lf", &v[0], &v[1], &v[2]) == 3)
         {
             input->hasPhone = 1;
             input->phone[0] = (float)v[0];
             input->phone[1] = (float)v[1];
             input->phoneStatus = (int)v[2];
         }
-        else if ((rest = after_keyword(start, "computer")) != NULL && read_numbers(rest, v, 5))
+        else if ((rest = after_keyword(start, "computer")) != NULL
+                 && sscanf(rest, "%lf %lf %lf %lf %lf", &v[0], &v[1], &v[2], &v[3], &v[4]) == 5)
         {
             input->hasComputer = 1;
             input->computer[0] = (float)v[0];
@@ -244,6 +168,7 @@ static void read_input(TrackerInput *input)
             input->computerStatus = (int)v[4];
         }
     }
+    uselocale(previous);
     fclose(file);
 }
 
@@ -282,13 +207,8 @@ int PMProcessT(void *data, int debug, int save, int reset_phone, int reset_lap)
     (void)reset_phone;
     (void)reset_lap;
 
-    if (out == NULL)
-    {
-        return -1;
-    }
     read_input(&input);
     memset(out, 0, sizeof(*out));
-    out->frameId = ++frameCounter;
     for (i = 0; i < PM_BOX_COUNT; i++)
     {
         out->bbox[i].class_id = -1;
@@ -296,21 +216,17 @@ int PMProcessT(void *data, int debug, int save, int reset_phone, int reset_lap)
     if (input.hasPhone)
     {
         out->bbox[0].class_id = input.phoneStatus;
-        out->bbox[0].prob = 1.0f;
         out->bbox[0].cx = input.phone[0];
         out->bbox[0].cy = input.phone[1];
     }
     if (input.hasComputer)
     {
         out->bbox[1].class_id = input.computerStatus;
-        out->bbox[1].prob = 1.0f;
         out->bbox[1].cx = input.computer[0];
         out->bbox[1].cy = input.computer[1];
         out->bbox[1].w = input.computer[2];
         out->bbox[1].h = input.computer[3];
     }
-    out->boxSize = PM_BOX_COUNT;
-    out->imageSize = PM_IMAGE_SIZE;
     return 0;
 }
 

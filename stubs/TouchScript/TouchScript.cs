@@ -19,7 +19,7 @@ namespace TouchScript.Pointers
 {
     public class Pointer
     {
-        public enum PointerType { Touch, Mouse, Pen, Object }
+        public enum PointerType { Touch }
         public PointerType Type { get; private set; }
         public Vector2 Position { get; private set; }
         public Pointer(PointerType type, Vector2 position) { Type = type; Position = position; }
