@@ -19,12 +19,23 @@ public sealed class Adapter : IDisposable
         this.folder = folder;
         Console.SetOut(TextWriter.Synchronized(output));
         server = PqTableServer.PqTableServer.Start(folder);
-        if (nginx) System.Diagnostics.Process.Start(Path.Combine(folder, "nginx/nginx.exe")).Dispose();
+        if (!nginx) return;
+        System.Diagnostics.Process.Start(Path.Combine(folder, "nginx/nginx.exe")).Dispose();
+        // Serving before the table asks for its first picture.
+        for (int i = 0; i < 500 && !Serving(3393); i++) Thread.Sleep(10);
+    }
+
+    static bool Serving(int port)
+    {
+        try { using (new TcpClient("127.0.0.1", port)) return true; } catch (SocketException) { return false; }
     }
 
     public bool Printed(string part) { return output.ToString().Contains(part); }
 
     public Client Connect() { return new Client(server.ClientPort); }
+
+    /// <summary>The table's link is up and the relay has taken it: what clients send now reaches the table.</summary>
+    public bool Linked() { return Table.Linked() && Printed("table connected"); }
 
     public void Dispose()
     {

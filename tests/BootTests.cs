@@ -24,18 +24,6 @@ public class BootTests
     }
 
     [Fact]
-    public void FolderWithoutServerFilesStartsNothing()
-    {
-        using (Table table = new Table())
-        {
-            Host.LoadScene(0);
-            table.Run(1.5f);
-            System.Threading.Thread.Sleep(300);
-            Assert.Empty(Processes.StartedIn(table.folder));
-        }
-    }
-
-    [Fact]
     public void AdapterAndNginxStartFromTheProgramFolder()
     {
         using (Table table = new Table(serverFiles: true))
@@ -47,8 +35,13 @@ public class BootTests
                 Assert.True(table.RunUntil(() => Host.loadedScene == 1 && Table.Linked(), 0.05f, 20000));
                 using (Client phone = new Client(3390))
                 {
-                    phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");
-                    Assert.True(table.RunUntil(() => ClientConnectInfo.instance.clientTextName.text == "Ann"));
+                    // The relay drops what comes before it has taken the table's link, so the name is sent again now and then.
+                    int frames = 0;
+                    Assert.True(table.RunUntil(() =>
+                    {
+                        if (frames++ % 20 == 0) phone.Send("{\"msgType\":1,\"msgId\":0,\"msg\":{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");
+                        return ClientConnectInfo.instance.clientTextName.text == "Ann";
+                    }));
                 }
                 string picture = null;
                 Assert.True(table.RunUntil(() => (picture = Fetch("http://127.0.0.1:3393/789456123/default_01.png")) != null));

@@ -23,18 +23,6 @@ public class CameraTests
         }
     }
 
-    [Fact]
-    public void FailedInitKeepsTheVideoHidden()
-    {
-        using (Table table = new Table("init 0\n"))
-        {
-            Host.LoadScene(1);
-            table.Run(4.2f);
-            Assert.False(CameraDeviceMgr.instance.media.gameObject.activeSelf);
-            Assert.True(CameraDeviceMgr.instance.debugImage.gameObject.activeSelf);
-        }
-    }
-
     [Theory]
     [InlineData("init -1\n", "Camera device not detected.")]
     [InlineData("init -2\n", "Touch device not detected.")]
@@ -51,6 +39,10 @@ public class CameraTests
             table.Run(2.2f);
             Assert.True(ClientConnectInfo.instance.connectTip.activeSelf);
             Assert.Equal(tip, ClientConnectInfo.instance.tipText.text);
+            // A failed init keeps the video hidden and the debug image shown.
+            bool initFailed = !tracker.StartsWith("init 1");
+            Assert.NotEqual(initFailed, CameraDeviceMgr.instance.media.gameObject.activeSelf);
+            Assert.Equal(initFailed, CameraDeviceMgr.instance.debugImage.gameObject.activeSelf);
         }
     }
 

@@ -12,7 +12,7 @@ public class LinkTests
         Table table = new Table();
         adapter = new Adapter(table.folder);
         Host.LoadScene(1);
-        Assert.True(table.RunUntil(Table.Linked));
+        Assert.True(table.RunUntil(adapter.Linked));
         return table;
     }
 

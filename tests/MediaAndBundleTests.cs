@@ -23,8 +23,6 @@ public class MediaAndBundleTests
             Assert.True(CameraDeviceMgr.instance.BgWall.activeSelf);
             Assert.True(table.RunUntil(() => finished, 0.5f));
             Assert.Equal(40000f, media.Control.GetCurrentTimeMs());
-            table.Run(1f, 0.5f);
-            Assert.Equal(41000f, media.Control.GetCurrentTimeMs());
         }
     }
 

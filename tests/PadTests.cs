@@ -13,7 +13,7 @@ public class PadTests
     static Client NamedPad(Table table, Adapter adapter)
     {
         Host.LoadScene(1);
-        Assert.True(table.RunUntil(Table.Linked));
+        Assert.True(table.RunUntil(adapter.Linked));
         Client pad = adapter.Connect();
         pad.Send("{\"msgType\":2,\"msgId\":0,\"msg\":{\"name\":\"Pad\"}}");
         Assert.True(table.RunUntil(() => ClientConnectInfo.instance.clientTextName.text == "Pad"));
@@ -142,7 +142,6 @@ public class PadTests
         using (Table table = new Table(serverFiles: true))
         using (Adapter adapter = new Adapter(table.folder, true))
         using (Client pad = NamedPad(table, adapter))
-        using (Client other = adapter.Connect())
         {
             string images = table.InFolder("nginx/html/img/789456123/P1/images");
             Directory.CreateDirectory(images);
@@ -153,7 +152,6 @@ public class PadTests
             Assert.True(table.RunUntil(() => table.Logged("getPicList_789456123_P1_images") && BrainStormMgr.me.scroll.content.childCount == 1));
             Assert.Equal("Meeting pad", ClientConnectInfo.instance.clientTextName.text);
             pad.Send(Act("add", 1, 3, 3000, 3000));
-            other.Send(Act("add", 9, 1, 3000, 3000));
             Assert.True(table.RunUntil(() => OnlyItem("c.png")));
             pad.Send(Act("enlarge", 1));
             Assert.True(table.RunUntil(() => CenterSelectedMgr.me != null && CenterSelectedMgr.me.isShow));

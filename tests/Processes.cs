@@ -27,5 +27,7 @@ public static class Processes
         {
             try { System.Diagnostics.Process.GetProcessById(pid).Kill(); } catch (System.Exception) { }
         }
+        // Gone before the next test starts its own on the same ports.
+        for (int i = 0; i < 500 && StartedIn(folder).Count > 0; i++) System.Threading.Thread.Sleep(10);
     }
 }

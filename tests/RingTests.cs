@@ -9,10 +9,10 @@ public class RingTests
     const string Phone = "{\"msgType\":1,\"msgId\":0,\"msg\":";
 
     /// <summary>A phone that has sent its name, stands and lies on the desk, with its rings shown.</summary>
-    static void StandingPhone(Table table, Client phone)
+    static void StandingPhone(Table table, Adapter adapter, Client phone)
     {
         Host.LoadScene(1);
-        Assert.True(table.RunUntil(Table.Linked));
+        Assert.True(table.RunUntil(adapter.Linked));
         phone.Send(Phone + "{\"name\":\"Ann\",\"phoneid\":\"imei1\"}}");
         phone.Send(Phone + "{\"standing\":0}}");
         Assert.True(table.RunUntil(() => PhoneMgr.me.phoneStanding && CameraDeviceMgr.instance.media.gameObject.activeSelf));
@@ -38,7 +38,7 @@ public class RingTests
         using (Adapter adapter = new Adapter(table.folder, true))
         using (Client phone = adapter.Connect())
         {
-            StandingPhone(table, phone);
+            StandingPhone(table, adapter, phone);
             PicsEffectMgr pics = PicsEffectMgr.me;
             Assert.Equal(new[] { "default_01.png", "default_02.png", "default_03.png", "default_04.png", "default_05.png", "default_06.png" }, Pictures(pics.downPicsRoot));
             Assert.Equal(12, pics.downPicsRoot.childCount);
@@ -77,7 +77,7 @@ public class RingTests
         using (Adapter adapter = new Adapter(table.folder, true))
         using (Client phone = adapter.Connect())
         {
-            StandingPhone(table, phone);
+            StandingPhone(table, adapter, phone);
             PicsEffectMgr pics = PicsEffectMgr.me;
             phone.Send(Phone + "{\"status\":\"scroll\",\"id\":-3}}");
             Assert.True(table.RunUntil(() => Mathf.Abs(pics.downPicsRoot.localEulerAngles.y - 120) < 0.5f));
@@ -121,7 +121,7 @@ public class RingTests
         using (Adapter adapter = new Adapter(table.folder, true))
         using (Client phone = adapter.Connect())
         {
-            StandingPhone(table, phone);
+            StandingPhone(table, adapter, phone);
             phone.Send(Phone + "{\"status\":\"click\",\"id\":2}}");
             Assert.True(table.RunUntil(() => CenterSelectedMgr.me != null && CenterSelectedMgr.me.isShow));
             Vector3 onPicture = Camera.main.WorldToScreenPoint(PicsEffectMgr.me.curCenterObj.transform.position);
@@ -141,7 +141,7 @@ public class RingTests
         using (Adapter adapter = new Adapter(table.folder, true))
         using (Client phone = adapter.Connect())
         {
-            StandingPhone(table, phone);
+            StandingPhone(table, adapter, phone);
             RotateItem[] items = PicsEffectMgr.me.upPicsRoot.GetComponentsInChildren<RotateItem>();
             foreach (RotateItem item in items) item.mp.sharedMaterial.color = new Color(1, 1, 1, 0);
             PicsEffectMgr.me.circleParent.GetComponent<DelayCauss>().DelayCossMatColor();
