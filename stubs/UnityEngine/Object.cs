@@ -167,11 +167,6 @@ namespace UnityEngine
         public void CancelInvoke(string methodName) { Host.CancelInvoke(this, methodName); }
     }
 
-    public class UnityException : Exception
-    {
-        public UnityException(string message) : base(message) { }
-    }
-
     public enum Space { Self }
 
     public class Transform : Component, IEnumerable

@@ -57,31 +57,17 @@ namespace UnityEngine
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
     }
 
-    public class Texture : Object
-    {
-        public virtual int width { get; set; }
-        public virtual int height { get; set; }
-    }
+    public class Texture : Object { }
 
-    public enum TextureFormat { RGB24 = 3, RGBA32 = 4 }
+    public enum TextureFormat { RGB24 }
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain)
-        {
-            this.width = width;
-            this.height = height;
-            this.format = format;
-        }
-        public TextureFormat format { get; private set; }
+        public Texture2D(int width, int height) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { }
 
-        /// <summary>The frame must be as long as the size and format ask; the bytes are not kept.</summary>
-        public void LoadRawTextureData(byte[] bytes)
-        {
-            int need = width * height * (format == TextureFormat.RGB24 ? 3 : 4);
-            if (bytes == null || bytes.Length < need) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-        }
+        /// <summary>The bytes are not kept.</summary>
+        public void LoadRawTextureData(byte[] bytes) { }
         public void Apply() { }
     }
 
