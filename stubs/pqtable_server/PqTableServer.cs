@@ -2,9 +2,9 @@
 // - Table side, TCP 127.0.0.1:3392: one table at a time (a newer connection replaces the old). It
 //   sends UTF-8 JSON texts, each followed by "pqend": {"tableid":N,"tablename":S},
 //   {"table":{"sendToId":ID,"message":{...}}} (to that client) and {"table_brocast":{...}} (to all).
-// - Client side, TCP 127.0.0.1:3390: phones and pads send one JSON command a
-//   line; each client gets a device id (1..5000) and each line goes to the table with a 6-byte
-//   header (UInt16 device id at 0, UInt16 body length at 4, little-endian), as PQMLSocket reads it.
+// - Client side, TCP 127.0.0.1:3390: phones and pads send one JSON command a line; each client
+//   gets a device id (1..5000) and each line goes to the table with a 6-byte header (UInt16
+//   device id at 0, UInt16 body length at 4, little-endian), as PQMLSocket reads it.
 //   What the table sends to a client arrives as one JSON text a line.
 // - HTTP 127.0.0.1:3391: GET /fileServer/getPicList_<tableId> and
 //   /fileServer/getPicList_<tableId>_<deviceOrImei>_<type> list the files under
