@@ -96,8 +96,7 @@ public class AssetBundleMgr : Singleton<AssetBundleMgr>
 
 
     /// <summary>
-    /// When the bundle has dependencies, only the dependencies are loaded here, not the bundle
-    /// itself.
+    /// Loads the bundle's dependencies first, then the bundle itself.
     /// </summary>
     public void LoadBundle(string bundleName, bool loadallAssets = true)
     {
@@ -112,6 +111,7 @@ public class AssetBundleMgr : Singleton<AssetBundleMgr>
             if(!string.IsNullOrEmpty(dep))
             LoadOneBundle(dep);
         }
+        LoadOneBundle(bundleName);
     }
 
     void LoadOneBundle(string bundleName, bool loadAllAssets = true)

@@ -329,7 +329,8 @@ public class BrainStormMgr : MonoBehaviour
     void OnFinishAlpha(BubbleItem item)
     {
         item.StopAllCoroutines();
-        // Frees one of the six bubble slots, so a waiting message can now be shown.
+        // Frees one of the six bubble slots, so a waiting message can now be shown, unless a bubble
+        // is still scaling in: its OnFinishScale takes the next one.
         this.bubblesShowCount--;
         allBubbleMsg.Remove(item);
         DestroyImmediate(item.gameObject);
@@ -337,13 +338,13 @@ public class BrainStormMgr : MonoBehaviour
         PadSayHelloMsg? padMsg = null;
         lock (bubbleMsgQueue)
         {
-            if (bubbleMsgQueue.Count > 0)
+            if (bubbleMsgQueue.Count > 0 && curBubbleItem == null)
             {
                 padMsg = bubbleMsgQueue.Dequeue();
             }
         }
 
-        curBubbleItem = null;
+        if (curBubbleItem == item) curBubbleItem = null;
         if (padMsg != null)
         {
             OnBubbleMsg(padMsg.Value);
@@ -406,9 +407,12 @@ public class BrainStormMgr : MonoBehaviour
         leftMsgSpriteIndex = 5 - leftMsgSpriteIndex;
         allLeftMsg.Add(item);
 
-        // The list holds at most 120 entries; the oldest is destroyed first.
+        // The list holds at most 120 entries; the oldest is destroyed first, and its room leaves the
+        // content.
         if (allLeftMsg.Count > 120)
         {
+            sizeDelta.y -= allLeftMsg[0].rectTransform.sizeDelta.y + spaceing;
+            scroll.content.sizeDelta = sizeDelta;
             DestroyImmediate(allLeftMsg[0].gameObject);
             allLeftMsg.RemoveAt(0);
         }
@@ -492,8 +496,9 @@ public class BrainStormMgr : MonoBehaviour
         }
         allLeftMsg.Clear();
         // Stops any running helper tween first, so its completion callback cannot reparent items
-        // that have been destroyed.
+        // that have been destroyed; the scroll view it would have re-enabled is enabled here.
         DOTween.Kill(msgListMovingHelper);
+        scroll.enabled = true;
         msgListMovingHelper.anchoredPosition = new Vector2(-30, 30);
         helperMoveHeight = msgListMovingHelper.anchoredPosition;
         scroll.content.sizeDelta = Vector2.zero;

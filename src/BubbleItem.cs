@@ -46,7 +46,7 @@ public class BubbleItem : MonoBehaviour
         finishType = false;
         finishScale = false;
         bg.sprite = sprite;
-        bg.color = new Color(1, 1, 1, EnvConfigMgr.me.envConfig.Value.bubbleAlpha);
+        bg.color = new Color(1, 1, 1, EnvConfigMgr.me.envConfig.HasValue ? EnvConfigMgr.me.envConfig.Value.bubbleAlpha : 1);
         typewriter.transform.localScale = scale;
         user.transform.localScale = scale;
 
@@ -114,7 +114,7 @@ public class BubbleItem : MonoBehaviour
         }
         else if (twwenTime == 2)
         {
-            Vector2 posFinal = rectTransform.anchoredPosition - new Vector2((offset + 30) * spawType, -160);
+            Vector2 posFinal = spawPos - new Vector2((offset + 30) * spawType, -160);
             rectTransform.DOAnchorPos(posFinal, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);
             Vector3 tScale = new Vector3(spawType * 0.6f, 0.6f, 0.6f);
             rectTransform.DOScale(tScale, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);

@@ -52,7 +52,7 @@ public class CenterSelectedMgr : MonoBehaviour {
     /// </summary>
     public void HandleChangeTexture(int texIndex, int from = 1, bool useWWW = false)
     {
-        DOTween.Kill(this.gameObject);
+        DOTween.Kill(meshRenderer.sharedMaterial);
         meshRenderer.sharedMaterial.DOFade(0.5f, 0.3f).OnComplete(()=> {
             if (from == 1)
             {

@@ -72,14 +72,15 @@ public class CirclesController : MonoBehaviour {
     public void StopShow() {
         if (isShowing)
         {
-            // Only coroutines are stopped. Tweens already running keep going on the now inactive
-            // circles.
+            // The circles' running tweens are killed too, so their callbacks can't count into the
+            // next show.
             StopAllCoroutines();
         }
         isShowing = false;
 
         for (int i = 0; i < circles.Length; i++)
         {
+            DOTween.Kill(circles[i]);
             circles[i].gameObject.SetActive(false);
         }
     }

@@ -147,8 +147,8 @@ public class ClientConnectInfo : MonoBehaviour {
         }
         else
         {
-            // None hides the tip. Checking leaves it as it is.
-            if (checkTip == CheckingStage.None)
+            // None and Checking hide a device tip once the device is back; End shows the prompt.
+            if (checkTip != CheckingStage.End)
             {
                 connectTip.SetActive(false);
             }

@@ -73,6 +73,10 @@ public class EntryBoot : MonoBehaviour {
                 }
                 image.texture = imageList[curIndex];
             }
+            else if (alpha <= 0) {
+                alpha = 0;
+                signal = 1;
+            }
             color.a = alpha;
             image.color = color;
         }
@@ -113,12 +117,10 @@ public class EntryBoot : MonoBehaviour {
                     }
                 }
 
-                string directory_path = Environment.CurrentDirectory;
-                // nginx starts from its own folder. The working directory is process-wide, so
-                // other threads see the change until it is restored.
-                Directory.SetCurrentDirectory(Environment.CurrentDirectory + "\\nginx");
-                Process.Start(path);
-                Directory.SetCurrentDirectory(directory_path);
+                // nginx starts from its own folder; the process's working directory stays.
+                ProcessStartInfo info = new ProcessStartInfo(path);
+                info.WorkingDirectory = Environment.CurrentDirectory + "\\nginx";
+                Process.Start(info);
             }
         }
         catch (System.Exception)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Security;
 using UnityEngine;
@@ -41,22 +42,21 @@ public class EnvConfigMgr : Singleton<EnvConfigMgr>
         xml = s.ToXml();
         config = new EnvConfig();
         SecurityElement child = xml.SearchForChildByTag("camera");
-        // float.Parse uses the current culture, so numbers must be written in that culture's
-        // format.
-        config.c_height = float.Parse(child.Attribute("height"));
-        config.c_pitch = float.Parse(child.Attribute("pitch"));
-        config.c_fov = float.Parse(child.Attribute("fieldofView"));
+        // Numbers are written with a dot, whatever the machine's culture.
+        config.c_height = float.Parse(child.Attribute("height"), CultureInfo.InvariantCulture);
+        config.c_pitch = float.Parse(child.Attribute("pitch"), CultureInfo.InvariantCulture);
+        config.c_fov = float.Parse(child.Attribute("fieldofView"), CultureInfo.InvariantCulture);
 
         child = xml.SearchForChildByTag("desk");
-        config.d_length = float.Parse(child.Attribute("length"));
-        config.d_width = float.Parse(child.Attribute("width"));
-        config.d_height = float.Parse(child.Attribute("height"));
-        config.d_disFormCamera = float.Parse(child.Attribute("distanceFromCamera"));
-        config.d_horizonOffset = float.Parse(child.Attribute("horizonOffset"));
+        config.d_length = float.Parse(child.Attribute("length"), CultureInfo.InvariantCulture);
+        config.d_width = float.Parse(child.Attribute("width"), CultureInfo.InvariantCulture);
+        config.d_height = float.Parse(child.Attribute("height"), CultureInfo.InvariantCulture);
+        config.d_disFormCamera = float.Parse(child.Attribute("distanceFromCamera"), CultureInfo.InvariantCulture);
+        config.d_horizonOffset = float.Parse(child.Attribute("horizonOffset"), CultureInfo.InvariantCulture);
         Debug.Log(config);
 
         child = xml.SearchForChildByTag("bubble");
-        config.bubbleAlpha = float.Parse(child.Attribute("alpha"));
+        config.bubbleAlpha = float.Parse(child.Attribute("alpha"), CultureInfo.InvariantCulture);
 
         inited = true;
         return true;

@@ -224,9 +224,10 @@ public class PadMgr : MonoBehaviour
             ConsoleMsg cmsg = JsonMapper.ToObject<ConsoleMsg>(data.msg.ToJson());
             if (cmsg.command.CompareTo("uploadfinish") == 0)
             {
-                // The list request is asynchronous; wwwTexs stays null or stale until the callback
-                // sets it, even though the flag is already on.
+                // The list request is asynchronous; until the callback sets it, wwwTexs is null and
+                // items that are added wait for it.
                 usingWWWTex = true;
+                wwwTexs = null;
                 HttpManager.me.GetWWWTextures(NetManager.me.tableId, cmsg.id, (bol, list) =>
                 {
                     WWWTextureCallback(bol, list);
@@ -253,11 +254,12 @@ public class PadMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads every record whose id matches srcId; a destroyed RawImage is skipped after the
-    /// download.
+    /// Once the list is there, loads every record whose id matches srcId; a destroyed RawImage is
+    /// skipped after the download.
     /// </summary>
     public IEnumerator GetRemoteUrlTexture(RawImage meshRendere, int srcId)
     {
+        while (wwwTexs == null) yield return null;
         foreach (ImageServerData imageData in wwwTexs)
         {
             if (imageData.id == srcId)
@@ -282,6 +284,7 @@ public class PadMgr : MonoBehaviour
     /// </summary>
     public IEnumerator GetRemoteUrlTextureWithShare(MeshRenderer meshRendere, int srcId)
     {
+        while (wwwTexs == null) yield return null;
         foreach (ImageServerData imageData in wwwTexs)
         {
             if (imageData.id == srcId)
@@ -302,7 +305,7 @@ public class PadMgr : MonoBehaviour
     }
 
     /// <summary>
-    /// On failure the list is set to null, which the iteration methods above do not check for.
+    /// On failure the list is set to null, and the methods above wait for a later list.
     /// </summary>
     void WWWTextureCallback(bool state, List<ImageServerData> textures)
     {

@@ -108,11 +108,10 @@ public class PhoneMgr : MonoBehaviour
                 if (handleHandEffectChecked != HandleHandEffectType.No_Hand)
                 {
                     handleHandEffectChecked = HandleHandEffectType.No_Hand;
-                    if (!haveHandEffect.activeSelf&&handLeaveEffect_Bot.activeSelf)
+                    if (!haveHandEffect.activeSelf&&handLeaveEffect.activeSelf)
                     {
-                        // A fresh enumerator is passed here, so the coroutine started earlier is
-                        // not stopped by this call.
-                        StopCoroutine(DelayHandleEffectBot());
+                        // Stops the delay that would still show the bottom effect.
+                        StopAllCoroutines();
                         handLeaveEffect_Bot.SetActive(false);
                         handLeaveEffect.SetActive(false);
                         haveHandEffect.SetActive(true);
@@ -152,8 +151,8 @@ public class PhoneMgr : MonoBehaviour
             {
                 getImeiNumer = null;
             }
-            // Throws if Init got no effect transform.
-            phoneEffect.gameObject.SetActive(false);
+            if (phoneEffect != null)
+                phoneEffect.gameObject.SetActive(false);
 
             PicsEffectMgr.me.RemoveAll(realRemove);
             if (CenterSelectedMgr.me != null)
@@ -199,8 +198,11 @@ public class PhoneMgr : MonoBehaviour
                         m_hasPhone = true;
                         // Stored in the desk's local space, so the effect follows the desk.
                         curPhonePos = hit.transform.InverseTransformPoint(hit.point);
-                        phoneEffect.localPosition = curPhonePos;
-                        phoneEffect.gameObject.SetActive(true);
+                        if (phoneEffect != null)
+                        {
+                            phoneEffect.localPosition = curPhonePos;
+                            phoneEffect.gameObject.SetActive(true);
+                        }
 
                         PicsEffectMgr.me.Launch(hit.point, false);
                     }

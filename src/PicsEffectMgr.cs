@@ -104,7 +104,7 @@ public class PicsEffectMgr : MonoBehaviour
         needCheckRes = CheckResStatus.Start;
         canParseCommand = false;
         // Desk depth range: x is the camera distance, and y is that distance plus the desk length.
-        deskZPos = new Vector2(EnvConfigMgr.me.envConfig.Value.d_disFormCamera, EnvConfigMgr.me.envConfig.Value.d_length + EnvConfigMgr.me.envConfig.Value.d_disFormCamera);
+        deskZPos = new Vector2(EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFormCamera, EnvConfigMgr.me.envConfig.GetValueOrDefault().d_length + EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFormCamera);
         curInteractiveRoot = downPicsRoot; // 底部开始
         isBigShowing = false;
 

@@ -16,6 +16,6 @@ public class TestRotate : MonoBehaviour
     private void Update()
     {
         rotateAxis.z = specialZOffset;
-        transform.RotateAround(target.position, Vector3.up, speed);
+        transform.RotateAround(target.position, rotateAxis, speed);
     }
 }

@@ -31,12 +31,13 @@ public class TypewriterEffect : MonoBehaviour
     {
         timer = 0f;
         myText = GetComponent<Text>();
-        myText.color = new Color(0,0,0,Singleton<EnvConfigMgr>.me.envConfig.Value.bubbleAlpha);
+        myText.color = new Color(0,0,0,Singleton<EnvConfigMgr>.me.envConfig.HasValue ? Singleton<EnvConfigMgr>.me.envConfig.Value.bubbleAlpha : 1);
         words = text;                 //目标字符串
         myText.text = string.Empty;   //累加播放字符串，播放过程就是逐个字符累加的过程
         finishCallback = callback;    //播放完成回调
         currentPos = 0;               //播放位置，该值与目标字符串长度一致时播放完成
         isActive = !string.IsNullOrEmpty(words);  //处理空字符串或空指针的情况
+        CancelInvoke("OnStartWriter");
         InvokeRepeating("OnStartWriter", 0, charsPerSecond);
     }
 
@@ -52,6 +53,11 @@ public class TypewriterEffect : MonoBehaviour
                 OnFinish();
                 CancelInvoke("OnStartWriter");
             }
+        }
+        else
+        {
+            OnFinish();
+            CancelInvoke("OnStartWriter");
         }
     }
     private void OnFinish()
@@ -77,9 +83,11 @@ public class TypewriterEffect : MonoBehaviour
         timer = 0f;
         finishCallback = callback;    //播放完成回调
         words = text;                 //目标字符串
+        myText = GetComponent<Text>();
         myText.text = string.Empty;   //累加播放字符串，播放过程就是逐个字符累加的过程
         currentPos = 0;               //播放位置，该值与目标字符串长度一致时播放完成
         isActive = !string.IsNullOrEmpty(words);  //处理空字符串或空指针的情况
+        CancelInvoke("OnStartWriter");
         InvokeRepeating("OnStartWriter", 0, charsPerSecond);
     }
 }

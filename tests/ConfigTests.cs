@@ -33,6 +33,11 @@ public class ConfigTests
             Assert.True(table.Logged("初始化配置失败"));
             Assert.Equal(Vector3.zero, Camera.main.transform.position);
             Assert.Equal(Vector3.one, CameraDeviceMgr.instance.desk.transform.localScale);
+            // The rest goes on without it: the rings start at the bottom and a message still types into its bubble.
+            Assert.Same(PicsEffectMgr.me.downPicsRoot, PicsEffectMgr.me.curInteractiveRoot);
+            BrainStormMgr.me.OnMessage(new LordeTra.Command.PadSayHelloMsg { action = "add", id = 1, text = "Hi", user = "Ann", time = "10:00" });
+            for (int i = 0; i < 20; i++) Host.Frame(0.1f);
+            Assert.Equal("Hi", BrainStormMgr.me.bubbleGroupRect.GetComponentInChildren<TypewriterEffect>().getText.text);
         }
     }
 

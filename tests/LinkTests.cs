@@ -1,5 +1,11 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using LordeTra.Command;
 using LordeTra.MettingPro;
 using UnityEngine;
@@ -28,6 +34,42 @@ public class LinkTests
             adapter = new Adapter(table.folder);
             Assert.True(table.RunUntil(() => adapter.Printed("table id 789456123"), 0.1f));
             adapter.Dispose();
+        }
+    }
+
+    [Fact]
+    public void CharacterSplitBetweenReadsStaysWholeAndAClosedLinkEndsTheReceiveLoop()
+    {
+        using (Table table = new Table())
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 3392);
+            listener.Start();
+            try
+            {
+                Host.LoadScene(1);
+                Assert.True(table.RunUntil(listener.Pending));
+                using (TcpClient link = listener.AcceptTcpClient())
+                {
+                    byte[] body = Encoding.UTF8.GetBytes("{\"msgType\":2,\"msgId\":0,\"msg\":{\"name\":\"Café\"}}");
+                    byte[] header = new byte[6];
+                    BitConverter.GetBytes((ushort)body.Length).CopyTo(header, 4);
+                    int cut = Array.IndexOf(body, (byte)0xC3) + 1;
+                    link.GetStream().Write(header, 0, 6);
+                    link.GetStream().Write(body, 0, cut);
+                    Thread.Sleep(200);
+                    link.GetStream().Write(body, cut, body.Length - cut);
+                    Assert.True(table.RunUntil(() => ClientConnectInfo.instance.clientTextName.text.StartsWith("Caf")));
+                    Assert.Equal("Café", ClientConnectInfo.instance.clientTextName.text);
+                }
+                // The closed link ends the table's receive loop rather than leaving it spinning until the reconnect.
+                TimeSpan before = Process.GetCurrentProcess().TotalProcessorTime;
+                Thread.Sleep(1000);
+                Assert.InRange((Process.GetCurrentProcess().TotalProcessorTime - before).TotalMilliseconds, 0, 500);
+            }
+            finally
+            {
+                listener.Stop();
+            }
         }
     }
 

@@ -49,8 +49,7 @@ public class MediaAndBundleTests
             Assert.NotNull(mgr.LoadAssetFromBundle<Object>("common", "Wood"));
             Object glass = mgr.LoadAssetFromBundle<Object>("shaders", "Glass");
             Assert.NotNull(glass);
-            Assert.Null(mgr.LoadAssetFromBundle<Object>("room", "Room"));
-            Assert.True(table.Logged("获取room上的资源Room出错"));
+            Assert.NotNull(mgr.LoadAssetFromBundle<Object>("room", "Room"));
 
             mgr.LoadBundle("Shaders");
             mgr.UnLoadBundle("shaders");

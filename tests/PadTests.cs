@@ -4,6 +4,7 @@ using LordeTra.MettingPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Object = UnityEngine.Object;
 
 public class PadTests
 {
@@ -133,6 +134,13 @@ public class PadTests
             table.Run(0.6f);
             Assert.Equal(new[] { -299f, -30f }, Ys(items.Take(2).ToArray()));
             Assert.Equal(489, content.sizeDelta.y, 2);
+
+            // An empty message finishes typing at once, so its bubble fades like the others; its entry takes an edit before it starts typing.
+            pad.Send(Say("add", 4, ""));
+            Assert.True(table.RunUntil(() => Object.FindObjectsOfType<BrainItem>().Length == 3));
+            BrainStormMgr.me.OnMessage(new LordeTra.Command.PadSayHelloMsg { action = "edit", id = 4, text = "four", user = "Ann", time = "10:01" });
+            table.Run(11f);
+            Assert.Equal(0, BrainStormMgr.me.bubbleGroupRect.childCount);
         }
     }
 
@@ -148,10 +156,11 @@ public class PadTests
             foreach (string name in new[] { "a.png", "b.png", "c.png" }) File.WriteAllText(Path.Combine(images, name), name);
             pad.Send("{\"msgType\":2,\"msgId\":4,\"msg\":{\"name\":\"Meeting pad\"}}");
             pad.Send(Say("add", 1, "Idea"));
+            // An item added before the uploaded list has come waits for it.
             pad.Send(Command("uploadfinish"));
+            pad.Send(Act("add", 1, 3, 3000, 3000));
             Assert.True(table.RunUntil(() => table.Logged("getPicList_789456123_P1_images") && BrainStormMgr.me.scroll.content.childCount == 1));
             Assert.Equal("Meeting pad", ClientConnectInfo.instance.clientTextName.text);
-            pad.Send(Act("add", 1, 3, 3000, 3000));
             Assert.True(table.RunUntil(() => OnlyItem("c.png")));
             pad.Send(Act("enlarge", 1));
             Assert.True(table.RunUntil(() => CenterSelectedMgr.me != null && CenterSelectedMgr.me.isShow));

@@ -71,6 +71,19 @@ public class RingTests
     }
 
     [Fact]
+    public void ListRequestThatFailsFallsBackToTheDefaultList()
+    {
+        // No adapter: the file server is down.
+        using (Table table = new Table("init 1\ndevice 0\nphone 0.5 0.6 1\n"))
+        {
+            Host.LoadScene(1);
+            PhoneMgr.me.getImeiNumer = "imei1";
+            PhoneMgr.me.phoneStanding = true;
+            Assert.True(table.RunUntil(() => table.Logged("获取默认图片"), 0.05f, 20000));
+        }
+    }
+
+    [Fact]
     public void PhoneCommandsScrollChangeClickAndSwitch()
     {
         using (Table table = new Table(serverFiles: true))

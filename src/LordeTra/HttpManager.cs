@@ -62,16 +62,20 @@ namespace LordeTra
 
             if (request.isDone)
             {
-                // A transport error may leave the body empty, which still counts as not "{}", so
-                // request.error is checked below as well.
-                bool isError = (request.downloadHandler.text == "{}");
+                // A transport error, or a body that is empty or not a JSON object, counts as failure.
+                bool isError = !string.IsNullOrEmpty(request.error) || (request.downloadHandler.text == "{}");
 
                 if (!isError)
                 {
-                    // An empty or non-JSON body throws here before the error check runs, and the
-                    // callback is never called.
-                    JsonData jsonData = JsonMapper.ToObject<JsonData>(request.downloadHandler.text);
-                    isError = jsonData.ContainsKey("result");
+                    try
+                    {
+                        JsonData jsonData = JsonMapper.ToObject<JsonData>(request.downloadHandler.text);
+                        isError = jsonData.ContainsKey("result");
+                    }
+                    catch (Exception)
+                    {
+                        isError = true;
+                    }
                 }
                 if (!string.IsNullOrEmpty(request.error) || isError)
                 {
@@ -112,6 +116,7 @@ namespace LordeTra
                             {
                                 Debug.Log("获取图片： " + www.url + "   出错：" + www.error);
                             }
+                            www.Dispose();
                         }
                         // Success is reported even when every image failed, in which case the list
                         // is empty.
@@ -119,6 +124,7 @@ namespace LordeTra
                     }
                 }
             }
+            request.Dispose();
         }
 
         public IEnumerator GetPicList(int tableId, string imei, string type, Action<bool, List<Texture>> callback = null)
@@ -180,6 +186,7 @@ namespace LordeTra
                     }
                 }
             }
+            request.Dispose();
         }
 
     }

@@ -20,7 +20,7 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; internal set; }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         public string url { get; private set; }
         public DownloadHandler downloadHandler { get; private set; }
@@ -29,6 +29,9 @@ namespace UnityEngine.Networking
         public bool isDone { get { return m_Done; } }
 
         public static UnityWebRequest Get(string uri) { return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandler() }; }
+
+        /// <summary>Releases the downloaded body.</summary>
+        public void Dispose() { downloadHandler = null; }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
@@ -88,13 +91,16 @@ namespace UnityEngine
 {
     using UnityEngine.Networking;
 
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         public string url { get; private set; }
         public string error { get; private set; }
         volatile bool m_Done;
         public bool isDone { get { return m_Done; } }
         public override bool keepWaiting { get { return !m_Done; } }
+
+        /// <summary>Nothing to release: the downloaded bytes are not kept.</summary>
+        public void Dispose() { }
 
         public WWW(string url)
         {

@@ -194,14 +194,13 @@ namespace LordeTra.MettingPro
                 {
                     socket.Close();
                 }
-                // Clear keeps the list instance, so callers that check only for null see an empty
-                // list, not null.
+                // Clear keeps the list instance, so callers check for an empty list as well as null.
                 PqmlSockets.Clear();
             }
         }
         public void BrocastVideoState(JsonData jsonData)
         {
-            if (PqmlSockets == null)
+            if (PqmlSockets == null || PqmlSockets.Count == 0)
             {
                 return;
             }
@@ -223,7 +222,7 @@ namespace LordeTra.MettingPro
 
         private void BrocastMsgToOnlinePhone(JsonData data)
         {
-            if (PqmlSockets == null)
+            if (PqmlSockets == null || PqmlSockets.Count == 0)
             {
                 return;
             }
@@ -258,7 +257,7 @@ namespace LordeTra.MettingPro
         /// <param name="phoneId"></param>
         public void SendToClientByNet( JsonData data, int phoneId)
         {
-            if (PqmlSockets == null)
+            if (PqmlSockets == null || PqmlSockets.Count == 0)
             {
                 return;
             }

@@ -59,6 +59,7 @@ namespace LordeTra.MettingPro
         //--------------------------//
 
         System.Text.StringBuilder recievedBuffer;
+        Decoder bodyDecoder;
         int totalLength;
 
         const int headerSize = 6;
@@ -95,6 +96,7 @@ namespace LordeTra.MettingPro
             recievedCacheBuffer = new byte[maxCacheLength];
             curCacheIndex = 0;
             recievedBuffer = new System.Text.StringBuilder();
+            bodyDecoder = Encoding.UTF8.GetDecoder();
             commands = new Dictionary<int, Queue<JsonData>>();
             headerBuffer = new byte[6];
             if(initcallback!=null)
@@ -188,6 +190,7 @@ namespace LordeTra.MettingPro
         int ParseHeader(int total, ref int left)
         {
             int length = (UInt16)tcpClient.Client.Receive(headerBuffer, (total - left), left, SocketFlags.None);
+            if (length == 0) throw new SocketException((int)SocketError.ConnectionReset);
             left -= length;
             return left;
         }
@@ -198,8 +201,9 @@ namespace LordeTra.MettingPro
         {
             byte[] tmpBuffer = new byte[left];
             int length = tcpClient.Client.Receive(tmpBuffer, 0, left, SocketFlags.None);
-            string str = System.Text.Encoding.UTF8.GetString(tmpBuffer, 0, length);
-            recievedBuffer.Append(str);
+            if (length == 0) throw new SocketException((int)SocketError.ConnectionReset);
+            char[] chars = new char[Encoding.UTF8.GetMaxCharCount(length)];
+            recievedBuffer.Append(chars, 0, bodyDecoder.GetChars(tmpBuffer, 0, length, chars, 0));
             left -= length;
             return left;
         }
@@ -443,9 +447,12 @@ namespace LordeTra.MettingPro
 
         public void BrocastMsgToOnlinePhone(JsonData data)
         {
-            foreach (int deviceId in commands.Keys)
+            lock (commands)
             {
-                SendToClientByNet(data, deviceId);
+                foreach (int deviceId in commands.Keys)
+                {
+                    SendToClientByNet(data, deviceId);
+                }
             }
         }
 
