@@ -38,8 +38,8 @@ public class BrainItem : MonoBehaviour
         finishType = false;
         finishScale = false;
         bg.sprite = sprite;
-        // Background alpha comes from the environment config; without one the item is opaque.
-        bg.color = new Color(1,1, 1, EnvConfigMgr.me.envConfig.HasValue ? EnvConfigMgr.me.envConfig.Value.bubbleAlpha : 1);
+        // Background alpha comes from the environment config.
+        bg.color = new Color(1,1, 1, EnvConfigMgr.me.bubbleAlpha);
         msgId = msg.id;
         //缩放
         rectTransform.DOScale(Vector3.one, BrainStormMgr.me.leftTweenTime).SetEase(Ease.OutBack).OnComplete(() => {

@@ -46,7 +46,7 @@ public class BubbleItem : MonoBehaviour
         finishType = false;
         finishScale = false;
         bg.sprite = sprite;
-        bg.color = new Color(1, 1, 1, EnvConfigMgr.me.envConfig.HasValue ? EnvConfigMgr.me.envConfig.Value.bubbleAlpha : 1);
+        bg.color = new Color(1, 1, 1, EnvConfigMgr.me.bubbleAlpha);
         typewriter.transform.localScale = scale;
         user.transform.localScale = scale;
 

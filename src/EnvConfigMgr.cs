@@ -27,6 +27,14 @@ public class EnvConfigMgr : Singleton<EnvConfigMgr>
         }
     }
 
+    /// <summary>
+    /// The bubbles' alpha; opaque while no config is loaded.
+    /// </summary>
+    public float bubbleAlpha
+    {
+        get { return inited ? config.bubbleAlpha : 1; }
+    }
+
     public bool Init() {
         configPath = Environment.CurrentDirectory + "/Config/EnvConfig.xml";
         // Only a missing file returns false. A missing tag or attribute, or bad XML, throws

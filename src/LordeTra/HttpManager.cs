@@ -77,7 +77,7 @@ namespace LordeTra
                         isError = true;
                     }
                 }
-                if (!string.IsNullOrEmpty(request.error) || isError)
+                if (isError)
                 {
                     if (get_PicList != null)
                     {
