@@ -166,8 +166,7 @@ public class AssetBundleMgr : Singleton<AssetBundleMgr>
         if (bundles.TryGetValue(bundleName, out info))
         {
             // Returns null when the bundle has no asset of that name and type.
-            T asset = info.assetBundle.LoadAsset<T>(prefab);
-            return asset;
+            return info.assetBundle.LoadAsset<T>(prefab);
         }
         Debug.LogError(string.Format("获取{0}上的资源{1}出错",bundleName,prefab));
         return null;

@@ -87,7 +87,7 @@ public class BrainStormMgr : MonoBehaviour
             {
                 int index = allLeftMsg.FindIndex(item => item == target);
                 // Space freed by removing the item: its height plus the gap to the next one.
-                float h = target.rectTransform.sizeDelta.y + spaceing; ;
+                float h = target.rectTransform.sizeDelta.y + spaceing;
                 scroll.enabled = false;
                 // Items before the target are reparented to the helper so they slide together,
                 // filling the gap, while the scroll view is disabled.

@@ -67,7 +67,7 @@ public class CameraDeviceMgr : MonoBehaviour {
     IEnumerator Start () {
         PQMeeting.instance.Init();
         // The video stays hidden until StartShow sees init status 1.
-        media.gameObject.transform.gameObject.SetActive(false);
+        media.gameObject.SetActive(false);
         
         CheckCameraAndDesk();
 

@@ -30,7 +30,7 @@ public class CenterSelectedMgr : MonoBehaviour {
 
     private void OnDestroy()
     {
-        DG.Tweening.DOTween.Kill(this.gameObject);
+        DOTween.Kill(gameObject);
         TouchScript.Core.TouchManagerInstance.Instance.PointersAdded -= HandleTouchDown;
     }
 

@@ -63,12 +63,12 @@ public class PadMgr : MonoBehaviour
         if (data.msgId == 1)
         {
             PadCommandMsg msg = JsonMapper.ToObject<PadCommandMsg>(data.msg.ToJson());
-            if (msg.action.CompareTo(("add")) == 0)
+            if (msg.action.CompareTo("add") == 0)
             {
                 // A duplicate add for an id already present is ignored.
                 if (!padPics.ContainsKey(msg.id))
                 {
-                    GameObject obj = Instantiate(padItemPrefab, CameraDeviceMgr.instance.consoleTransform) as GameObject;
+                    GameObject obj = Instantiate(padItemPrefab, CameraDeviceMgr.instance.consoleTransform);
                     RawImage rawImg = obj.GetComponent<RawImage>();
                     padPics.Add(msg.id, rawImg);
                     if (!usingWWWTex)
@@ -96,18 +96,18 @@ public class PadMgr : MonoBehaviour
                     allMsgs.Add(msg.id, msg);
                 }
             }
-            else if (msg.action.CompareTo(("move")) == 0)
+            else if (msg.action.CompareTo("move") == 0)
             {
                 if (padPics.ContainsKey(msg.id))
                 {
                     padPics[msg.id].rectTransform.anchoredPosition = new Vector2(Screen.width * 1f * msg.x / 10000, Screen.height - Screen.height * 1f * msg.y / 10000);
                 }
             }
-            else if (msg.action.CompareTo(("up")) == 0)
+            else if (msg.action.CompareTo("up") == 0)
             {
 
             }
-            else if (msg.action.CompareTo(("delete")) == 0)
+            else if (msg.action.CompareTo("delete") == 0)
             {
                 if (padPics.ContainsKey(msg.id))
                 {
@@ -126,7 +126,7 @@ public class PadMgr : MonoBehaviour
                     }
                 }
             }
-            else if (msg.action.CompareTo(("enlarge")) == 0)
+            else if (msg.action.CompareTo("enlarge") == 0)
             {
                 if (padPics.ContainsKey(msg.id))
                 {
@@ -151,7 +151,7 @@ public class PadMgr : MonoBehaviour
                     }
                 }
             }
-            else if (msg.action.CompareTo(("shrink")) == 0)
+            else if (msg.action.CompareTo("shrink") == 0)
             {
                 if (PicsEffectMgr.me.curCenterObj != null)
                 {
@@ -161,7 +161,7 @@ public class PadMgr : MonoBehaviour
                     }
                 }
             }
-            else if (msg.action.CompareTo(("left")) == 0)
+            else if (msg.action.CompareTo("left") == 0)
             {
                 if (PicsEffectMgr.me.curCenterObj != null)
                 {
@@ -188,7 +188,7 @@ public class PadMgr : MonoBehaviour
                     }
                 }
             }
-            else if (msg.action.CompareTo(("right")) == 0)
+            else if (msg.action.CompareTo("right") == 0)
             {
                 if (PicsEffectMgr.me.curCenterObj != null)
                 {
@@ -228,10 +228,7 @@ public class PadMgr : MonoBehaviour
                 // items that are added wait for it.
                 usingWWWTex = true;
                 wwwTexs = null;
-                HttpManager.me.GetWWWTextures(NetManager.me.tableId, cmsg.id, (bol, list) =>
-                {
-                    WWWTextureCallback(bol, list);
-                });
+                HttpManager.me.GetWWWTextures(NetManager.me.tableId, cmsg.id, WWWTextureCallback);
             }
             else if (cmsg.command.CompareTo("clear") == 0)
             {
@@ -355,8 +352,7 @@ public class PadMgr : MonoBehaviour
                 PicsEffectMgr.me.isBigShowing = true;
                 PicsEffectMgr.me.ChangeTweenOnSelected(false);
                 Vector3 spawPos = pos;
-                // The rotation is x -25, y 180 (-180 + 360), z 0.
-                PicsEffectMgr.me.curCenterObj = Object.Instantiate(obj, spawPos, Quaternion.Euler(-25, -180 + 360, 0));
+                PicsEffectMgr.me.curCenterObj = Object.Instantiate(obj, spawPos, Quaternion.Euler(-25, 180, 0));
                 PicsEffectMgr.me.curCenterObj.GetComponent<MeshRenderer>().sharedMaterial.mainTexture = tex;
                 // The scale is taken before the tween to 6, so Occur gets the prefab's original
                 // scale.

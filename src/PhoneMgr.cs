@@ -183,8 +183,7 @@ public class PhoneMgr : MonoBehaviour
                 scrInput.z = phoneBg.planeDistance;
 
                 Vector3 worldPos = eventCamera.ScreenToWorldPoint(scrInput);
-                Ray ray;
-                ray = new Ray();
+                Ray ray = new Ray();
                 ray.origin = eventCamera.transform.position;
                 ray.direction = worldPos - ray.origin;
                 Debug.DrawRay(ray.origin, ray.direction, Color.red);

@@ -137,7 +137,7 @@ public class RotateItem : MonoBehaviour
                 }
                 meshFilter.mesh = PicsEffectMgr.me.downMesh;
                  coverFilter.mesh = PicsEffectMgr.me.downMesh;
-                (coverFilter).gameObject.SetActive(false);
+                coverFilter.gameObject.SetActive(false);
                 cover.SetActive(true);
                 PicsEffectMgr.PicInfo info1 = PicsEffectMgr.me.GetPicInfoByPosAndIndex(RotateItemPosType.DOWN, m_index);
                 

@@ -57,7 +57,6 @@ public class SettingPanel : MonoBehaviour
 
     public void ChangeClient(bool loseLink)
     {
-        clientName.text = name;
         clientName.text = ClientConnectInfo.instance.clientTextName.text;
         if (loseLink)
         {

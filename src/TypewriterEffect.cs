@@ -31,7 +31,7 @@ public class TypewriterEffect : MonoBehaviour
     {
         timer = 0f;
         myText = GetComponent<Text>();
-        myText.color = new Color(0,0,0,Singleton<EnvConfigMgr>.me.bubbleAlpha);
+        myText.color = new Color(0,0,0,EnvConfigMgr.me.bubbleAlpha);
         words = text;                 //目标字符串
         myText.text = string.Empty;   //累加播放字符串，播放过程就是逐个字符累加的过程
         finishCallback = callback;    //播放完成回调

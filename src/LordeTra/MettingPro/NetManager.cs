@@ -79,7 +79,6 @@ namespace LordeTra.MettingPro
             // The serial number is fixed in code, so int.Parse always succeeds and the empty check
             // always passes.
             string tableSerialNum = "789456123";
-            DEVICE_PLATFORM_INFO devicePlatformInfo = new DEVICE_PLATFORM_INFO();
             // Waits 0.2 s before building sockets; action only runs after that wait.
             yield return new WaitForSeconds(.2f);
 #region 获取IP信息

@@ -189,7 +189,7 @@ namespace LordeTra.MettingPro
 
         int ParseHeader(int total, ref int left)
         {
-            int length = (UInt16)tcpClient.Client.Receive(headerBuffer, (total - left), left, SocketFlags.None);
+            int length = tcpClient.Client.Receive(headerBuffer, (total - left), left, SocketFlags.None);
             if (length == 0) throw new SocketException((int)SocketError.ConnectionReset);
             left -= length;
             return left;
@@ -340,7 +340,7 @@ namespace LordeTra.MettingPro
                 {
                     while (pair.Value.Count > 0)
                     {
-                        JsonData jsonData = (JsonData)pair.Value.Dequeue();
+                        JsonData jsonData = pair.Value.Dequeue();
                         if(jsonData.ContainsKey("msgType"))
                         {
                             Command cmd = JsonMapper.ToObject<Command>(jsonData.ToJson());

@@ -1,6 +1,0 @@
-namespace LordeTra.Command
-{
-    public class DEVICE_PLATFORM_INFO
-    {
-    }
-}
