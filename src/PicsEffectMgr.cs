@@ -547,8 +547,8 @@ public class PicsEffectMgr : MonoBehaviour
                 if (CameraDeviceMgr.instance.consoleTransform.childCount ==0)
                 {
                     isTween = true;
-                    // One completion is expected for each child of both rings. Each item's tween
-                    // presumably decrements this count, since nothing here does.
+                    // One completion is expected for each child of both rings: each item's
+                    // TweenMove decrements this count when its rotation ends.
                     tweenChangeCount = downPicsRoot.childCount + upPicsRoot.childCount;
                     Debug.Log("curItem Group: " + phoneData.id);
                     curItemsGroup = phoneData.id;

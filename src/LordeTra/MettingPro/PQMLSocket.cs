@@ -98,7 +98,7 @@ namespace LordeTra.MettingPro
             recievedBuffer = new System.Text.StringBuilder();
             bodyDecoder = Encoding.UTF8.GetDecoder();
             commands = new Dictionary<int, Queue<JsonData>>();
-            headerBuffer = new byte[6];
+            headerBuffer = new byte[headerSize];
             if(initcallback!=null)
             {
                 initcallback();
