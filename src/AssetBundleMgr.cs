@@ -186,7 +186,7 @@ public class AssetBundleMgr : Singleton<AssetBundleMgr>
     /// Returns null when the bundle has not been loaded, so callers must check before waiting on
     /// the request.
     /// </summary>
-    public AssetBundleRequest LoadAssetsFromBundleAsyn(string bundleName)
+    public AssetBundleRequest LoadAssetsFromBundleAsync(string bundleName)
     {
         ABInfo info;
         if (bundles.TryGetValue(bundleName, out info))

@@ -31,7 +31,7 @@ public class BrainItem : MonoBehaviour
     public Text time;
     System.Action<BrainItem> cal;
     public int msgId;
-    public void OnSpaw(Sprite sprite, PadSayHelloMsg msg,Action<BrainItem> _cal = null)
+    public void OnSpawn(Sprite sprite, PadSayHelloMsg msg,Action<BrainItem> _cal = null)
     {
         cal = _cal;
         user.text = msg.user +"  " + msg.time;
@@ -60,17 +60,17 @@ public class BrainItem : MonoBehaviour
     {
         finishType = false;
         user.text = msg.user + "  " + msg.time;
-        typewriter.OnEditMsg(msg.text,OnFnishType);
+        typewriter.OnEditMsg(msg.text,OnFinishType);
     }
 
     IEnumerator DelayFinishScale(string text,Action<BrainItem> cal)
     {
         // Short delay so typing starts while the item is already partly scaled in.
         yield return new WaitForSeconds(0.2f);
-        typewriter.StartEffect(text, OnFnishType);
+        typewriter.StartEffect(text, OnFinishType);
     }
 
-    void OnFnishType()
+    void OnFinishType()
     {
         finishType = true;
     }

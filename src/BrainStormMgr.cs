@@ -202,7 +202,7 @@ public class BrainStormMgr : MonoBehaviour
         // Only bubbles on the same side as the new one are pushed back.
         TweenBubblePosAndScale(size.x);
         bubblesShowCount++;
-        item.OnSpaw(sprites[bubbleSpriteIndex], msg,curBubbleSpawPos, OnFinishScale, OnFinishAlpha);
+        item.OnSpawn(sprites[bubbleSpriteIndex], msg,curBubbleSpawPos, OnFinishScale, OnFinishAlpha);
         bubbleSpriteIndex = UnityEngine.Random.Range(0, 2);
         curBubbleSpawPos = -curBubbleSpawPos;
 
@@ -402,7 +402,7 @@ public class BrainStormMgr : MonoBehaviour
                 }
             });
         }
-        item.OnSpaw(sprites[leftMsgSpriteIndex],msg, OnFinishScale);
+        item.OnSpawn(sprites[leftMsgSpriteIndex],msg, OnFinishScale);
         // Alternates between sprite index 2 and 3.
         leftMsgSpriteIndex = 5 - leftMsgSpriteIndex;
         allLeftMsg.Add(item);

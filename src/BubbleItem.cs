@@ -35,7 +35,7 @@ public class BubbleItem : MonoBehaviour
     public Text user;
     public Text time;
     Vector2 spawPos;
-    public void OnSpaw(Sprite sprite,PadSayHelloMsg msg,int _spawType, Action<BubbleItem,PadSayHelloMsg> cal = null ,Action<BubbleItem> _alphaCal = null)
+    public void OnSpawn(Sprite sprite,PadSayHelloMsg msg,int _spawType, Action<BubbleItem,PadSayHelloMsg> cal = null ,Action<BubbleItem> _alphaCal = null)
     {
         spawType = _spawType;
         // spawType is 1 or -1; a negative x scale mirrors the bubble for the left side, and the
@@ -71,18 +71,18 @@ public class BubbleItem : MonoBehaviour
                 cal(this,msg);
             }
         });
-        typewriter.StartEffect(msg.text, OnFnishType);
+        typewriter.StartEffect(msg.text, OnFinishType);
     }
 
-    void OnFnishType()
+    void OnFinishType()
     {
         finishType = true;
         // After typing finishes, the bubble stays for 9 seconds, fades over 1 second, and then
         // reports to the manager for removal.
-        StartCoroutine(DelayCossAlpha());
+        StartCoroutine(DelayCrossAlpha());
     }
 
-    IEnumerator DelayCossAlpha()
+    IEnumerator DelayCrossAlpha()
     {
         yield return new WaitForSeconds(9);
 

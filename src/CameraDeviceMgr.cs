@@ -242,7 +242,7 @@ public class CameraDeviceMgr : MonoBehaviour {
     // Update is called once per frame
     public void Update () {
         //控制命令的输出
-        NetManager.me.ParseCommansByBoot();
+        NetManager.me.ParseCommandsByBoot();
         float dt = Time.deltaTime;
 
         NetManager.me.Update(dt);

@@ -82,7 +82,7 @@ public class CenterSelectedMgr : MonoBehaviour {
         transform.DOMove(originPos, 0.5f);
         NetManager.me.SendToClient2Small();
         transform.DOScale(originScale, 0.5f).OnComplete(() =>{
-            PicsEffectMgr.me.DestoryCenter();
+            PicsEffectMgr.me.DestroyCenter();
             //还原神态的动态
             PicsEffectMgr.me.ChangeTweenOnSelected(true);
         });

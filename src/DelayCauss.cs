@@ -3,7 +3,7 @@ using UnityEngine;
 public class DelayCauss : MonoBehaviour {
 
     public void DelayCossMatColor() {
-        // Only forwards to PicsEffectMgr.me.CossApla and keeps no state.
-        PicsEffectMgr.me.CossApla();
+        // Only forwards to PicsEffectMgr.me.CrossAlpha and keeps no state.
+        PicsEffectMgr.me.CrossAlpha();
     }
 }

@@ -50,7 +50,7 @@ public class PadMgr : MonoBehaviour
     }
     void Start()
     {
-        PQMLSocket.parsePadCommadEvent += HandlePadOperate;
+        PQMLSocket.parsePadCommandEvent += HandlePadOperate;
         padPics = new Dictionary<int, RawImage>();
         allMsgs = new Dictionary<int, PadCommandMsg>();
     }
@@ -312,7 +312,7 @@ public class PadMgr : MonoBehaviour
 
     private void OnDestroy()
     {
-        PQMLSocket.parsePadCommadEvent -= HandlePadOperate;
+        PQMLSocket.parsePadCommandEvent -= HandlePadOperate;
     }
 
     public void RemovePad()
@@ -341,7 +341,7 @@ public class PadMgr : MonoBehaviour
     /// <returns></returns>
     public bool ShowWithTexture(Vector3 pos, Texture tex)
     {
-        PicsEffectMgr.me.DestoryCenter();
+        PicsEffectMgr.me.DestroyCenter();
         PicsEffectMgr.me.ChangeTweenOnSelected(true);
         if (PicsEffectMgr.me.curCenterObj == null)
         {

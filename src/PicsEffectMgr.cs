@@ -93,7 +93,7 @@ public class PicsEffectMgr : MonoBehaviour
         cyclinderUp.SetActive(false);
         // This handler is removed in OnDestroy, so the static event never holds a destroyed
         // manager.
-        PQMLSocket.parsePhoneCommadEvent += HandlePhoneOperate;
+        PQMLSocket.parsePhoneCommandEvent += HandlePhoneOperate;
         _rotateSelves = new List<RotateSelf>();
         _rotateSelves.Add(downPicsRoot.GetComponent<RotateSelf>());
         _rotateSelves.Add(upPicsRoot.GetComponent<RotateSelf>());
@@ -112,7 +112,7 @@ public class PicsEffectMgr : MonoBehaviour
 
     public void OnDestroy()
     {
-        PQMLSocket.parsePhoneCommadEvent -= HandlePhoneOperate;
+        PQMLSocket.parsePhoneCommandEvent -= HandlePhoneOperate;
     }
 
     IEnumerator LoadServerImages()
@@ -278,12 +278,12 @@ public class PicsEffectMgr : MonoBehaviour
                         localPos.z = downRaduis * Mathf.Sin((angle - 90.0f) * Mathf.Deg2Rad);
                         GameObject bg = Instantiate(templateGo, downPicsRoot);
                         RotateItem script = bg.GetComponent<RotateItem>();
-                        script.OnSpaw(needTextureIndex, -angle + 180, localPos, i, RotateItemPosType.DOWN, true);
+                        script.OnSpawn(needTextureIndex, -angle + 180, localPos, i, RotateItemPosType.DOWN, true);
                         // centet obj
                         GameObject bg2 = Instantiate(bg, downPicsRoot);
 
                         RotateItem script2 = bg2.GetComponent<RotateItem>();
-                        script2.OnSpaw(needTextureIndex, -angle + 180, localPos, i, RotateItemPosType.DOWN, false);
+                        script2.OnSpawn(needTextureIndex, -angle + 180, localPos, i, RotateItemPosType.DOWN, false);
                         bg2.name += "2";
                         itemInter.angle = -angle + 180;
                         itemInter.localPos = localPos;
@@ -314,7 +314,7 @@ public class PicsEffectMgr : MonoBehaviour
                         upLocalPos.z = upRaduis * Mathf.Sin((angle - 90.0f) * Mathf.Deg2Rad);
                         GameObject bg = Instantiate(templateGo, upPicsRoot);
                         RotateItem script = bg.GetComponent<RotateItem>();
-                        script.OnSpaw(needTextureIndex, -angle + 180, upLocalPos, i, RotateItemPosType.UP, true);
+                        script.OnSpawn(needTextureIndex, -angle + 180, upLocalPos, i, RotateItemPosType.UP, true);
                         itemInter.angle = -angle + 180;
                         itemInter.localPos = upLocalPos;
                         upInters.Add(itemInter);
@@ -346,7 +346,7 @@ public class PicsEffectMgr : MonoBehaviour
 
         foreach (RotateItem t in allRotateItems)
         {
-            t.DOCossAlpha();
+            t.DOCrossAlpha();
         }
 
         foreach (RotateSelf t in _rotateSelves)
@@ -476,7 +476,7 @@ public class PicsEffectMgr : MonoBehaviour
         }
     }
 
-    public void DestoryCenter()
+    public void DestroyCenter()
     {
         if (curCenterObj != null)
         {
@@ -636,7 +636,7 @@ public class PicsEffectMgr : MonoBehaviour
                     if (item.curShowIndex == index)
                     {
                         // 设置图片
-                        me.DestoryCenter();
+                        me.DestroyCenter();
                         me.ChangeTweenOnSelected(true);
                         item.ShowCenterByClient();
                         break;
@@ -726,11 +726,11 @@ public class PicsEffectMgr : MonoBehaviour
         }
     }
 
-    public void CossApla()
+    public void CrossAlpha()
     {
         foreach (RotateItem t in allRotateItems)
         {
-            t.DOCossAlpha();
+            t.DOCrossAlpha();
         }
     }
 }

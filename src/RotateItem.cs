@@ -24,7 +24,7 @@ public class RotateItem : MonoBehaviour
     }
    
     // 当前下标
-    public void OnSpaw(int texIndex,float angle, Vector3 localPos,int index,RotateItemPosType itemPosType,bool state = true)
+    public void OnSpawn(int texIndex,float angle, Vector3 localPos,int index,RotateItemPosType itemPosType,bool state = true)
     {
         if(mp != null)
         {
@@ -53,7 +53,7 @@ public class RotateItem : MonoBehaviour
         }
     }
 
-    public void DOCossAlpha()
+    public void DOCrossAlpha()
     {
         mp.material.DOFade(1, 1);
     }

@@ -83,8 +83,8 @@ public class LinkTests
         using (Client other = adapter.Connect())
         {
             int handled = 0;
-            PQMLSocket.ParseCommad count = c => handled += c.msgId;
-            PQMLSocket.parsePadCommadEvent += count;
+            PQMLSocket.ParseCommand count = c => handled += c.msgId;
+            PQMLSocket.parsePadCommandEvent += count;
             try
             {
                 pad.Send("{\"msgType\":2,\"msgId\":0,\"msg\":{\"name\":\"Pad\"}}");
@@ -97,7 +97,7 @@ public class LinkTests
             }
             finally
             {
-                PQMLSocket.parsePadCommadEvent -= count;
+                PQMLSocket.parsePadCommandEvent -= count;
             }
         }
     }

@@ -43,13 +43,13 @@ namespace LordeTra.MettingPro
                 }
             }
         }
-        public void ParseCommansByBoot()
+        public void ParseCommandsByBoot()
         {
             if (PqmlSockets != null)
             {
                 foreach (var socket in PqmlSockets)
                 {
-                    socket.ParseCommansByBoot();
+                    socket.ParseCommandsByBoot();
                 }
             }
 
@@ -197,14 +197,14 @@ namespace LordeTra.MettingPro
                 PqmlSockets.Clear();
             }
         }
-        public void BrocastVideoState(JsonData jsonData)
+        public void BroadcastVideoState(JsonData jsonData)
         {
             if (PqmlSockets == null || PqmlSockets.Count == 0)
             {
                 return;
             }
             // Broadcasts go only through the first socket.
-            PqmlSockets[0].BrocastVideoState(jsonData);
+            PqmlSockets[0].BroadcastVideoState(jsonData);
         }
 
         public void SendTableFlag()
@@ -219,34 +219,34 @@ namespace LordeTra.MettingPro
 			}
         }
 
-        private void BrocastMsgToOnlinePhone(JsonData data)
+        private void BroadcastMsgToOnlinePhone(JsonData data)
         {
             if (PqmlSockets == null || PqmlSockets.Count == 0)
             {
                 return;
             }
-            PqmlSockets[0].BrocastMsgToOnlinePhone(data);
+            PqmlSockets[0].BroadcastMsgToOnlinePhone(data);
         }
 
         public void SendToClient2Small()
         {
             JsonData data = new JsonData();
             data["tosmall"] = 1;
-            BrocastMsgToOnlinePhone(data);
+            BroadcastMsgToOnlinePhone(data);
         }
 
 		public void SendToClientReset(string reset)
         {
             JsonData data = new JsonData();
             data[reset] = 1;
-            BrocastMsgToOnlinePhone(data);
+            BroadcastMsgToOnlinePhone(data);
         }
 
         public void SendToPhoneShow(int state)
         {
             JsonData data = new JsonData();
             data["checkstanding"] = state;
-            BrocastMsgToOnlinePhone(data);
+            BroadcastMsgToOnlinePhone(data);
         }
 
         /// <summary>

@@ -21,8 +21,8 @@ namespace LordeTra.MettingPro
 
         #region 事件模型
 
-        public delegate void ParseCommad(Command data);
-        public static event ParseCommad parsePhoneCommadEvent,parsePadCommadEvent;
+        public delegate void ParseCommand(Command data);
+        public static event ParseCommand parsePhoneCommandEvent,parsePadCommandEvent;
 
         #endregion 
 
@@ -240,7 +240,7 @@ namespace LordeTra.MettingPro
         }
 
         // 发送给所有手机端  
-        public void BrocastVideoState(JsonData jsonData)
+        public void BroadcastVideoState(JsonData jsonData)
         {
             JsonData table = new JsonData();
             table["table_brocast"] = jsonData;
@@ -324,7 +324,7 @@ namespace LordeTra.MettingPro
 
         Dictionary<int, Queue<JsonData>> commands;  // 解析的命令系统
 
-        public void ParseCommansByBoot()
+        public void ParseCommandsByBoot()
         {
                 ParseCommandsInMain();
         }
@@ -347,7 +347,7 @@ namespace LordeTra.MettingPro
                             if(cmd.msgType == 1)
                             {
                                 //  为 1 代表手机端命令
-                                if (PQMLSocket.parsePhoneCommadEvent != null)
+                                if (PQMLSocket.parsePhoneCommandEvent != null)
                                 {
                                     if (cmd.msg.ContainsKey("standing"))  // 是否站立命令
                                     {
@@ -399,14 +399,14 @@ namespace LordeTra.MettingPro
                                     }
                                     else
                                     {
-                                        parsePhoneCommadEvent(cmd);
+                                        parsePhoneCommandEvent(cmd);
                                     }
                                 }
                             }
                             else if(cmd.msgType == 2)
                             {
                                 // 代表平板端命令
-                                if (PQMLSocket.parsePadCommadEvent != null)
+                                if (PQMLSocket.parsePadCommandEvent != null)
                                 {
                                     if (cmd.msg.ContainsKey("offline"))  // 平板客户端下线
                                     {
@@ -427,7 +427,7 @@ namespace LordeTra.MettingPro
                                     {
                                         if(curOpPadDeviceId == pair.Key)
                                         {
-                                             parsePadCommadEvent(cmd);
+                                             parsePadCommandEvent(cmd);
                                         }
                                        
                                     }
@@ -445,7 +445,7 @@ namespace LordeTra.MettingPro
 
         #region 广播
 
-        public void BrocastMsgToOnlinePhone(JsonData data)
+        public void BroadcastMsgToOnlinePhone(JsonData data)
         {
             lock (commands)
             {
