@@ -52,8 +52,8 @@ public class AssetBundleMgr : Singleton<AssetBundleMgr>
 {
     private AssetBundleManifest m_MainAssetBundleManifest;
 
-    public string releativeBuildPath = "Assets/BundleRes/";
-    public string releativeSavedPath = "Assets/StreamingAssets/";
+    public string relativeBuildPath = "Assets/BundleRes/";
+    public string relativeSavedPath = "Assets/StreamingAssets/";
 
     public AssetBundleMgr()
     {

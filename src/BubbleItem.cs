@@ -30,18 +30,18 @@ public class BubbleItem : MonoBehaviour
     public bool finishScale;
     [HideInInspector]
     public int spawType;
-    private int twwenTime;
-    private System.Action<BubbleItem> alphaCalBack;
+    private int tweenTimes;
+    private System.Action<BubbleItem> alphaCallBack;
     public Text user;
     public Text time;
-    Vector2 spawPos;
+    Vector2 spawnPos;
     public void OnSpawn(Sprite sprite,PadSayHelloMsg msg,int _spawType, Action<BubbleItem,PadSayHelloMsg> cal = null ,Action<BubbleItem> _alphaCal = null)
     {
         spawType = _spawType;
         // spawType is 1 or -1; a negative x scale mirrors the bubble for the left side, and the
         // text and user label are mirrored too so they read correctly.
         Vector3 scale = new Vector3(spawType,1,1);
-        alphaCalBack = _alphaCal;
+        alphaCallBack = _alphaCal;
         user.text = msg.user +" // "+msg.time;
         finishType = false;
         finishScale = false;
@@ -50,7 +50,7 @@ public class BubbleItem : MonoBehaviour
         typewriter.transform.localScale = scale;
         user.transform.localScale = scale;
 
-        spawPos = rectTransform.anchoredPosition;
+        spawnPos = rectTransform.anchoredPosition;
         // For mirrored bubbles the user label is re-anchored to the top-right corner so it sits at
         // the visual start of the bubble.
         if (spawType < 0)
@@ -90,9 +90,9 @@ public class BubbleItem : MonoBehaviour
         typewriter.getText.CrossFadeAlpha(0, 1, true);
         user.CrossFadeAlpha(0, 1, true);
         yield return new WaitForSeconds(1);
-        if (alphaCalBack != null)
+        if (alphaCallBack != null)
         {
-            alphaCalBack(this);
+            alphaCallBack(this);
         }
     }
 
@@ -102,19 +102,19 @@ public class BubbleItem : MonoBehaviour
     /// </summary>
     public void TweenScaleAndPos(float offset = 0)
     {
-        twwenTime++;
-        if (twwenTime == 1)
+        tweenTimes++;
+        if (tweenTimes == 1)
         {
             // Moves it away from the centre by the new bubble's width plus 30, and 160 upward, on
             // this bubble's side.
-            spawPos = spawPos- new Vector2((offset + 30) * spawType, -160);
-            rectTransform.DOAnchorPos(spawPos, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);
+            spawnPos = spawnPos- new Vector2((offset + 30) * spawType, -160);
+            rectTransform.DOAnchorPos(spawnPos, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);
             Vector3 tScale = new Vector3(spawType*0.8f, 0.8f, 0.8f);
             rectTransform.DOScale(tScale, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);
         }
-        else if (twwenTime == 2)
+        else if (tweenTimes == 2)
         {
-            Vector2 posFinal = spawPos - new Vector2((offset + 30) * spawType, -160);
+            Vector2 posFinal = spawnPos - new Vector2((offset + 30) * spawType, -160);
             rectTransform.DOAnchorPos(posFinal, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);
             Vector3 tScale = new Vector3(spawType * 0.6f, 0.6f, 0.6f);
             rectTransform.DOScale(tScale, BrainStormMgr.me.bubbleTweenTime).SetEase(Ease.OutBack);

@@ -120,7 +120,7 @@ public class CameraDeviceMgr : MonoBehaviour {
             desk.transform.localScale = new Vector3(config.d_width / 10, 1, config.d_length / 10);
             // The desk centre sits half a length past the camera distance, e.g. length 100 and
             // distance 30 give z 80.
-            desk.transform.localPosition = new Vector3(config.d_horizonOffset, config.d_height, config.d_length / 2 + config.d_disFormCamera);
+            desk.transform.localPosition = new Vector3(config.d_horizonOffset, config.d_height, config.d_length / 2 + config.d_disFromCamera);
             // The effects root follows the desk, so pictures stay on it after a Shift+R reload.
             PicsEffectMgr.me.root.transform.localPosition = desk.transform.localPosition;
         }

@@ -15,12 +15,12 @@ public class CirclesController : MonoBehaviour {
         get { return isShowing; }
     }
 
-    Vector3 m_spawPos;
+    Vector3 m_spawnPos;
 
-    public void StartShow(Vector3 spawPos) {
+    public void StartShow(Vector3 spawnPos) {
         // Ignored while running. StopShow resets the flag.
         if (circles == null || isShowing) return;
-        m_spawPos = spawPos;
+        m_spawnPos = spawnPos;
         isShowing = true;
         StartCoroutine(DelayEnable());
     }
@@ -40,10 +40,10 @@ public class CirclesController : MonoBehaviour {
             trans.localPosition = Vector3.zero;
             trans.gameObject.SetActive(true);
 
-            m_spawPos = trans.localPosition;
-            m_spawPos.z = -120f;
+            m_spawnPos = trans.localPosition;
+            m_spawnPos.z = -120f;
             trans.DOScale(new Vector3(1, 1, 1), 0.67f).OnComplete(()=> {
-                trans.DOLocalMove(m_spawPos, 0.83f).OnComplete(()=> {
+                trans.DOLocalMove(m_spawnPos, 0.83f).OnComplete(()=> {
                     countNum += 1;
                 });
             });
@@ -59,9 +59,9 @@ public class CirclesController : MonoBehaviour {
         yield return new WaitForSeconds(0.2f);
         for (int i = 0; i < circles.Length; i++){
             Transform t = circles[i];
-            m_spawPos = t.localPosition;
-            m_spawPos.z = -483f;
-            t.DOLocalMove(m_spawPos, 1);
+            m_spawnPos = t.localPosition;
+            m_spawnPos.z = -483f;
+            t.DOLocalMove(m_spawnPos, 1);
             t.GetComponent<SpriteRenderer>().DOFade(0, 1);
         }
 

@@ -29,7 +29,7 @@ public class ClientConnectInfo : MonoBehaviour {
     /// <summary>
     /// Seconds without a link before the phone prompt may appear.
     /// </summary>
-    private float tipInternal = 60;
+    private float tipInterval = 60;
 
     public void ShowConnection(string name) {
         clientTextName.text = name;
@@ -70,7 +70,7 @@ public class ClientConnectInfo : MonoBehaviour {
     public void UpdateByMain() {
         // After 60 s without a link, and only while no error tip is up, this moves to End.
         // CheckDevice then shows the phone prompt.
-        if (checkTip == CheckingStage.Checking && Time.realtimeSinceStartup - startTime > tipInternal && !connectTip.activeSelf)
+        if (checkTip == CheckingStage.Checking && Time.realtimeSinceStartup - startTime > tipInterval && !connectTip.activeSelf)
         {
             checkTip = CheckingStage.End;
         }

@@ -59,7 +59,7 @@ public class EnvConfigMgr : Singleton<EnvConfigMgr>
         config.d_length = float.Parse(child.Attribute("length"), CultureInfo.InvariantCulture);
         config.d_width = float.Parse(child.Attribute("width"), CultureInfo.InvariantCulture);
         config.d_height = float.Parse(child.Attribute("height"), CultureInfo.InvariantCulture);
-        config.d_disFormCamera = float.Parse(child.Attribute("distanceFromCamera"), CultureInfo.InvariantCulture);
+        config.d_disFromCamera = float.Parse(child.Attribute("distanceFromCamera"), CultureInfo.InvariantCulture);
         config.d_horizonOffset = float.Parse(child.Attribute("horizonOffset"), CultureInfo.InvariantCulture);
         Debug.Log(config);
 
@@ -79,7 +79,7 @@ public class EnvConfigMgr : Singleton<EnvConfigMgr>
         public float d_length;
         public float d_width;
         public float d_height;
-        public float d_disFormCamera;
+        public float d_disFromCamera;
         public float d_horizonOffset;
 
         public float bubbleAlpha;
@@ -87,7 +87,7 @@ public class EnvConfigMgr : Singleton<EnvConfigMgr>
         public override string ToString()
         {
             return string.Format("摄像机高度： {0}  摄像机俯仰角：{1}  摄像机广角：{2}  桌子长：{3} 桌子宽：{4}  桌子高：{5} 桌子距离摄像机的水平距离:{6} 桌子的水平偏移:{7}",
-                c_height,c_pitch,c_fov,d_length,d_width,d_height,d_disFormCamera,d_horizonOffset);
+                c_height,c_pitch,c_fov,d_length,d_width,d_height,d_disFromCamera,d_horizonOffset);
         }
     }
 }

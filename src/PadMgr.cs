@@ -351,8 +351,8 @@ public class PadMgr : MonoBehaviour
             {
                 PicsEffectMgr.me.isBigShowing = true;
                 PicsEffectMgr.me.ChangeTweenOnSelected(false);
-                Vector3 spawPos = pos;
-                PicsEffectMgr.me.curCenterObj = Object.Instantiate(obj, spawPos, Quaternion.Euler(-25, 180, 0));
+                Vector3 spawnPos = pos;
+                PicsEffectMgr.me.curCenterObj = Object.Instantiate(obj, spawnPos, Quaternion.Euler(-25, 180, 0));
                 PicsEffectMgr.me.curCenterObj.GetComponent<MeshRenderer>().sharedMaterial.mainTexture = tex;
                 // The scale is taken before the tween to 6, so Occur gets the prefab's original
                 // scale.
@@ -369,7 +369,7 @@ public class PadMgr : MonoBehaviour
                          RotateSelf ro = PicsEffectMgr.me.curCenterObj.GetComponent<RotateSelf>();
                          ro.StartRotate();
 
-                         CenterSelectedMgr.me.Occur(spawPos, scale);
+                         CenterSelectedMgr.me.Occur(spawnPos, scale);
                          PicsEffectMgr.me._rotateSelves.Add(ro);
                      });
             }

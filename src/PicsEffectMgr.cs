@@ -104,7 +104,7 @@ public class PicsEffectMgr : MonoBehaviour
         needCheckRes = CheckResStatus.Start;
         canParseCommand = false;
         // Desk depth range: x is the camera distance, and y is that distance plus the desk length.
-        deskZPos = new Vector2(EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFormCamera, EnvConfigMgr.me.envConfig.GetValueOrDefault().d_length + EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFormCamera);
+        deskZPos = new Vector2(EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFromCamera, EnvConfigMgr.me.envConfig.GetValueOrDefault().d_length + EnvConfigMgr.me.envConfig.GetValueOrDefault().d_disFromCamera);
         curInteractiveRoot = downPicsRoot; // 底部开始
         isBigShowing = false;
 
@@ -165,7 +165,7 @@ public class PicsEffectMgr : MonoBehaviour
                 {
                     // Forced launch rebuilds at the position cached when the fetch began, because
                     // the phone may have been detected before the textures arrived.
-                    Launch(lastPhonerPos,true);
+                    Launch(lastPhonePos,true);
                     StartCoroutine(me.OnShow());
                 }
             }
@@ -178,25 +178,25 @@ public class PicsEffectMgr : MonoBehaviour
         }
     }
 
-    private Vector3 lastPhonerPos;
+    private Vector3 lastPhonePos;
     private Queue<Vector3> cachedPhonePos;
     /// <summary>
     /// Called on every phone detection. While the phone stays standing and the rings exist, it does
-    /// nothing unless forcedLaucher is set. It also skips while a change tween is running.
+    /// nothing unless forcedLaunch is set. It also skips while a change tween is running.
     /// </summary>
-    public void Launch(Vector3 pos,bool forcedLaucher=false)
+    public void Launch(Vector3 pos,bool forcedLaunch=false)
     {
         controller.StartShow(pos);
         if (needCheckRes == CheckResStatus.Start)
         {
             Debug.Log("开始同步资源");
-            lastPhonerPos = pos;
+            lastPhonePos = pos;
             needCheckRes = CheckResStatus.Checking;
             StartCoroutine(LoadServerImages());
         }
         // Rings are placed only once textures exist and no group-change tween is moving items.
         // Repositioning mid-tween would fight the DOMove.
-        if (needCheckRes == CheckResStatus.End && (forcedLaucher || !spawed || !PhoneMgr.me.phoneStanding) && tweenChangeCount == 0 && !isTween)
+        if (needCheckRes == CheckResStatus.End && (forcedLaunch || !spawned || !PhoneMgr.me.phoneStanding) && tweenChangeCount == 0 && !isTween)
         {
             Vector2 pos2d = Camera.main.WorldToScreenPoint(pos);
             Vector3 worldPos = effectCamera.ScreenToWorldPoint(pos2d);
@@ -225,9 +225,9 @@ public class PicsEffectMgr : MonoBehaviour
             {
                 downPicsRoot.parent.localPosition = root.InverseTransformPoint(upWorldPos);
             }
-            if (!spawed)
+            if (!spawned)
             {
-                spawed = true;
+                spawned = true;
                 curSelectedItem = null;
                 curItemsGroup = 0;
                 curGroupStartIndex = curGroupEndIndex = 0;
@@ -358,7 +358,7 @@ public class PicsEffectMgr : MonoBehaviour
         cyclinderUp.SetActive(true);
     }
 
-    private bool spawed;
+    private bool spawned;
     private Vector3 upOriginPos;
     private Vector3 downOriginPos;
     private Vector2 deskZPos;
@@ -371,9 +371,9 @@ public class PicsEffectMgr : MonoBehaviour
     public void RemoveAll(bool setDefaultImageForm = false)
     {
 
-        if (spawed)
+        if (spawned)
         {
-            spawed = false;
+            spawned = false;
             cyclinderDown.SetActive(false);
             cyclinderUp.SetActive(false);
             foreach (RotateSelf t in _rotateSelves)

@@ -12,7 +12,7 @@ public class RotateItem : MonoBehaviour
     public GameObject cover;
     public int curShowIndex ;
 
-    private Quaternion spawQua;
+    private Quaternion spawnRotation;
 
     static int virIndex = 0;
     public void SetIndex(int index)
@@ -33,7 +33,7 @@ public class RotateItem : MonoBehaviour
             mp.material.SetColor("_Color",new Color(1,1,1,0));
             transform.localPosition = localPos;
             transform.localRotation = Quaternion.Euler(0,angle,0);
-            spawQua = transform.localRotation;
+            spawnRotation = transform.localRotation;
             if(itemPosType == RotateItemPosType.UP)
             {
                 meshFilter.mesh = PicsEffectMgr.me.upMesh;
@@ -210,11 +210,11 @@ public class RotateItem : MonoBehaviour
             if(centerObj)
             {
                 PicsEffectMgr.me.ChangeTweenOnSelected(false);
-                Vector3 spawPos = this.transform.position;
-                Vector3 screenPos = PicsEffectMgr.me.effectCamera.WorldToScreenPoint (spawPos);
+                Vector3 spawnPos = this.transform.position;
+                Vector3 screenPos = PicsEffectMgr.me.effectCamera.WorldToScreenPoint (spawnPos);
                 screenPos.z = CameraDeviceMgr.instance.desk.transform.localPosition.z;   // 当前桌子离摄像机的距离
-                spawPos = Camera.main.ScreenToWorldPoint(screenPos);
-                PicsEffectMgr.me.curCenterObj = Object.Instantiate(centerObj, spawPos, Quaternion.Euler(-25, 180, 0));
+                spawnPos = Camera.main.ScreenToWorldPoint(screenPos);
+                PicsEffectMgr.me.curCenterObj = Object.Instantiate(centerObj, spawnPos, Quaternion.Euler(-25, 180, 0));
                 PicsEffectMgr.me.curCenterObj.GetComponent<MeshRenderer>().sharedMaterial.mainTexture = mp.sharedMaterial.mainTexture;
                 var scale = PicsEffectMgr.me.curCenterObj.transform.localScale;
                 PicsEffectMgr.me.curCenterObj.transform.DOLocalMove(CameraDeviceMgr.instance.centerSelectRootPos.position, 0.2f).SetEase(Ease.Linear);
@@ -223,7 +223,7 @@ public class RotateItem : MonoBehaviour
                         RotateSelf rotSelf = PicsEffectMgr.me.curCenterObj.GetComponent<RotateSelf>();
                         // 自动转起来
                         rotSelf.StartRotate();
-                        CenterSelectedMgr.me.Occur(spawPos,scale);
+                        CenterSelectedMgr.me.Occur(spawnPos,scale);
                         PicsEffectMgr.me._rotateSelves.Add(rotSelf);
                     });
 

@@ -115,7 +115,7 @@ namespace LordeTra.MettingPro
 			}
 #endregion
         }
-        private const string defualtContentDir = "/DefaultContent";
+        private const string defaultContentDir = "/DefaultContent";
         /// <summary>
         /// Three cases: the first run copies DefaultContent into the table folder; a reset with
         /// newFiles null restores defaults; a reset with newFiles set saves the current table files
@@ -123,7 +123,7 @@ namespace LordeTra.MettingPro
         /// </summary>
         public void SetDefaultFiles(string newFiles = null, bool needSetDefaultFiles = false, Action call = null)
         {
-            string defaultFilePath = System.Environment.CurrentDirectory + defualtContentDir;
+            string defaultFilePath = System.Environment.CurrentDirectory + defaultContentDir;
             string fileServerDirectory = System.Environment.CurrentDirectory + "/nginx/html/img/" + tableId;
             // A missing folder means a first run; here call is never invoked.
             if (!Directory.Exists(fileServerDirectory))

@@ -41,7 +41,7 @@ namespace LordeTra.MettingPro
 
         // 是启动网络服务
         public bool isLocalServer = false;
-        private byte[] recievedCacheBuffer = null;
+        private byte[] receivedCacheBuffer = null;
         // 当前缓存数组的游标，指向下一个存在点
         private int curCacheIndex = 0; 
         private int maxCacheLength = 1024;
@@ -58,7 +58,7 @@ namespace LordeTra.MettingPro
 
         //--------------------------//
 
-        System.Text.StringBuilder recievedBuffer;
+        System.Text.StringBuilder receivedBuffer;
         Decoder bodyDecoder;
         int totalLength;
 
@@ -93,9 +93,9 @@ namespace LordeTra.MettingPro
             }
             m_port = port;
             time = 0;
-            recievedCacheBuffer = new byte[maxCacheLength];
+            receivedCacheBuffer = new byte[maxCacheLength];
             curCacheIndex = 0;
-            recievedBuffer = new System.Text.StringBuilder();
+            receivedBuffer = new System.Text.StringBuilder();
             bodyDecoder = Encoding.UTF8.GetDecoder();
             commands = new Dictionary<int, Queue<JsonData>>();
             headerBuffer = new byte[headerSize];
@@ -167,16 +167,16 @@ namespace LordeTra.MettingPro
                 while (m_IsOnline)
                 {
                     Array.Clear(headerBuffer, 0, headerSize);
-                    recievedBuffer.Remove(0, recievedBuffer.Length);
+                    receivedBuffer.Remove(0, receivedBuffer.Length);
                     int left = headerSize;
                     while (ParseHeader(headerSize, ref left) != 0) ;
                     ushort headId = BitConverter.ToUInt16(headerBuffer, 0);
                     UInt16 length = BitConverter.ToUInt16(headerBuffer, 4);
                     left = length;
                     while (length > 0 && ParseBody(length, ref left) != 0) ;
-                    if (recievedBuffer.Length > 0)
+                    if (receivedBuffer.Length > 0)
                     {
-                        ParseJsonCommand(headId, recievedBuffer.ToString());
+                        ParseJsonCommand(headId, receivedBuffer.ToString());
                     }
 
                 }
@@ -203,7 +203,7 @@ namespace LordeTra.MettingPro
             int length = tcpClient.Client.Receive(tmpBuffer, 0, left, SocketFlags.None);
             if (length == 0) throw new SocketException((int)SocketError.ConnectionReset);
             char[] chars = new char[Encoding.UTF8.GetMaxCharCount(length)];
-            recievedBuffer.Append(chars, 0, bodyDecoder.GetChars(tmpBuffer, 0, length, chars, 0));
+            receivedBuffer.Append(chars, 0, bodyDecoder.GetChars(tmpBuffer, 0, length, chars, 0));
             left -= length;
             return left;
         }
@@ -249,7 +249,7 @@ namespace LordeTra.MettingPro
 
         #endregion
 
-        #region Send Recieve
+        #region Send Receive
 
         /// <summary>
         /// 发送Json字符串
@@ -283,7 +283,7 @@ namespace LordeTra.MettingPro
         #region Update and Heart Beat
 
         float time = 0;
-        float timeInternal = 4f;
+        float timeInterval = 4f;
         bool sendFlag;
         /// <summary>
         /// 心跳逻辑
@@ -293,7 +293,7 @@ namespace LordeTra.MettingPro
             if (!m_IsOnline)
             {
                 time += dt;
-                if (time > timeInternal)
+                if (time > timeInterval)
                 {
                     time = 0;
                     if(!isConnecting)
