@@ -59,7 +59,7 @@ public class BrainStormMgr : MonoBehaviour
         computerPos.y = Screen.height / 2;
         // Starting point for the helper's target position; every later tween moves relative to
         // this stored value, not the helper's current position.
-        helperMoveHeight = msgListMovingHelper.anchoredPosition;
+        helperTargetPos = msgListMovingHelper.anchoredPosition;
     }
 
     public void OnMessage(PadSayHelloMsg msg)
@@ -97,11 +97,11 @@ public class BrainStormMgr : MonoBehaviour
                 }
                 // The target is accumulated rather than read from the helper, so tweens started
                 // before this one finishes still end in the right place.
-                helperMoveHeight.y += h;
+                helperTargetPos.y += h;
                 Vector2 sizeDelta = scroll.content.sizeDelta;
                 sizeDelta.y -= h;
                 scroll.content.sizeDelta = sizeDelta;
-                msgListMovingHelper.DOAnchorPos(helperMoveHeight, 0.5f).OnComplete(() =>
+                msgListMovingHelper.DOAnchorPos(helperTargetPos, 0.5f).OnComplete(() =>
                 {
                     for (int i = 0; i < index; i++)
                     {
@@ -141,11 +141,11 @@ public class BrainStormMgr : MonoBehaviour
                 {
                     allLeftMsg[i].transform.SetParent(msgListMovingHelper);
                 }
-                helperMoveHeight.y -= h;
+                helperTargetPos.y -= h;
                 Vector2 sizeDelta = scroll.content.sizeDelta;
                 sizeDelta.y += h;
                 scroll.content.sizeDelta = sizeDelta;
-                msgListMovingHelper.DOAnchorPos(helperMoveHeight, 0.5f).OnComplete(() =>
+                msgListMovingHelper.DOAnchorPos(helperTargetPos, 0.5f).OnComplete(() =>
                 {
                     for (int i = 0;  i < index; i++)
                     {
@@ -191,10 +191,10 @@ public class BrainStormMgr : MonoBehaviour
 
         Vector2 size = GetRightSizeForMsg(item.typewriter.getText.font, msg.text);
 
-        // Spawns on alternating sides of the computer area: curBubbleSpawPos is 1 or -1 and flips
+        // Spawns on alternating sides of the computer area: curBubbleSide is 1 or -1 and flips
         // after every bubble.
-        item.rectTransform.anchoredPosition = new Vector2(computerSize.x * curBubbleSpawPos * -1, computerSize.y);
-        Debug.Log(item.rectTransform.anchoredPosition + "\tcomputersize:" + computerSize+"\tcurSpawPOs:"+curBubbleSpawPos);
+        item.rectTransform.anchoredPosition = new Vector2(computerSize.x * curBubbleSide * -1, computerSize.y);
+        Debug.Log(item.rectTransform.anchoredPosition + "\tcomputersize:" + computerSize+"\tcurSpawPOs:"+curBubbleSide);
 
         item.rectTransform.sizeDelta = size;
         curBubbleItem = item;
@@ -202,9 +202,9 @@ public class BrainStormMgr : MonoBehaviour
         // Only bubbles on the same side as the new one are pushed back.
         TweenBubblePosAndScale(size.x);
         bubblesShowCount++;
-        item.OnSpawn(sprites[bubbleSpriteIndex], msg,curBubbleSpawPos, OnFinishScale, OnFinishAlpha);
+        item.OnSpawn(sprites[bubbleSpriteIndex], msg,curBubbleSide, OnFinishScale, OnFinishAlpha);
         bubbleSpriteIndex = UnityEngine.Random.Range(0, 2);
-        curBubbleSpawPos = -curBubbleSpawPos;
+        curBubbleSide = -curBubbleSide;
 
         allBubbleMsg.Add(item);
     }
@@ -223,14 +223,14 @@ public class BrainStormMgr : MonoBehaviour
             count = 9 * 25;
         }
 
-        int col = count / 45;
+        int lines = count / 45;
         int cCount = count % 45;
         if (cCount > 0)
         {
-            col++;
+            lines++;
         }
 
-        if (col <= 1)
+        if (lines <= 1)
         {
             outSize.x = 540;
             outSize.y = 160;
@@ -239,8 +239,8 @@ public class BrainStormMgr : MonoBehaviour
         {
             outSize.x = 540;
 
-            col--;
-            outSize.y = 160 + 49 * col;
+            lines--;
+            outSize.y = 160 + 49 * lines;
         }
         return outSize;
     }
@@ -270,14 +270,14 @@ public class BrainStormMgr : MonoBehaviour
             count = 4 * 50;
         }
 
-        int col = count / 20;
+        int lines = count / 20;
         int cCount = count % 20;
         if (cCount > 0)
         {
-            col++;
+            lines++;
         }
 
-        if (col <= 1)
+        if (lines <= 1)
         {
             outSize.x = sum + 80;
             outSize.y = 160;
@@ -286,17 +286,17 @@ public class BrainStormMgr : MonoBehaviour
         {
             outSize.x = 380;
 
-            col--;
-            outSize.y = 160 + 49 * col;
+            lines--;
+            outSize.y = 160 + 49 * lines;
         }
         return outSize;
     }
-    int curBubbleSpawPos = 1;
+    int curBubbleSide = 1;
     void TweenBubblePosAndScale(float offset)
     {
         foreach (var item in allBubbleMsg)
         {
-            if (curBubbleSpawPos == item.spawType)
+            if (curBubbleSide == item.spawType)
             {
                 item.TweenScaleAndPos(offset);
             }
@@ -387,17 +387,17 @@ public class BrainStormMgr : MonoBehaviour
         if (allLeftMsg.Count > 0)
         {
             scroll.enabled = false;
-            foreach (var baby in allLeftMsg)
+            foreach (var entry in allLeftMsg)
             {
-                baby.transform.SetParent(msgListMovingHelper);
+                entry.transform.SetParent(msgListMovingHelper);
             }
             
-            helperMoveHeight.y -= item.rectTransform.sizeDelta.y + spaceing;
-            msgListMovingHelper.DOAnchorPos(helperMoveHeight, leftTweenTime).SetEase(Ease.OutBack).OnComplete(() =>
+            helperTargetPos.y -= item.rectTransform.sizeDelta.y + spaceing;
+            msgListMovingHelper.DOAnchorPos(helperTargetPos, leftTweenTime).SetEase(Ease.OutBack).OnComplete(() =>
             {
-                foreach (var baby in allLeftMsg)
+                foreach (var entry in allLeftMsg)
                 {
-                    baby.transform.SetParent(scroll.content.transform);
+                    entry.transform.SetParent(scroll.content.transform);
                     scroll.enabled = true;
                 }
             });
@@ -454,7 +454,7 @@ public class BrainStormMgr : MonoBehaviour
             }
         }
     }
-    private Vector2 helperMoveHeight;
+    private Vector2 helperTargetPos;
     /// <summary>
     /// computerSize is half the screen size scaled by w and h, and is used as the bubble spawn
     /// offset.
@@ -500,7 +500,7 @@ public class BrainStormMgr : MonoBehaviour
         DOTween.Kill(msgListMovingHelper);
         scroll.enabled = true;
         msgListMovingHelper.anchoredPosition = new Vector2(-30, 30);
-        helperMoveHeight = msgListMovingHelper.anchoredPosition;
+        helperTargetPos = msgListMovingHelper.anchoredPosition;
         scroll.content.sizeDelta = Vector2.zero;
         if (scroll.gameObject.activeSelf)
         {

@@ -88,16 +88,16 @@ public class ClientConnectInfo : MonoBehaviour {
     void Awake () {
         instance = this;
         image.sprite = status[0];
-        string holo_name = PlayerPrefs.GetString("pq_holo_name");
+        string savedName = PlayerPrefs.GetString("pq_holo_name");
         // The host name is used only when no name is saved.
-        var holoName = System.Net.Dns.GetHostName();
-        if (!string.IsNullOrEmpty(holo_name))
+        var hostName = System.Net.Dns.GetHostName();
+        if (!string.IsNullOrEmpty(savedName))
         {
-            selfTextName.text = holo_name;
+            selfTextName.text = savedName;
         }
         else {
-            PlayerPrefs.SetString("pq_holo_name",holoName);
-            selfTextName.text = holoName;
+            PlayerPrefs.SetString("pq_holo_name",hostName);
+            selfTextName.text = hostName;
             PlayerPrefs.Save();
         }
         startTime = Time.realtimeSinceStartup;

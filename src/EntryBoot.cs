@@ -93,10 +93,10 @@ public class EntryBoot : MonoBehaviour {
             {
                 // Every process with this name is killed before starting, so only the freshly
                 // started copy runs.
-                Process[] temp = Process.GetProcessesByName("pqtable_server");
-                if (temp.Length > 0)
+                Process[] running = Process.GetProcessesByName("pqtable_server");
+                if (running.Length > 0)
                 {
-                    foreach (Process p in temp)
+                    foreach (Process p in running)
                     {
                         p.Kill();
                     }
@@ -107,11 +107,11 @@ public class EntryBoot : MonoBehaviour {
             path = Environment.CurrentDirectory + "\\nginx\\nginx.exe";
             if (File.Exists(path))
             {
-                Process[] temp = Process.GetProcessesByName("nginx");
-                UnityEngine.Debug.Log("服务个数：" + temp.Length + "   path: "+ path);
-                if (temp.Length > 0)
+                Process[] running = Process.GetProcessesByName("nginx");
+                UnityEngine.Debug.Log("服务个数：" + running.Length + "   path: "+ path);
+                if (running.Length > 0)
                 {
-                    foreach (Process p in temp)
+                    foreach (Process p in running)
                     {
                         p.Kill();
                     }

@@ -254,7 +254,7 @@ public class PadMgr : MonoBehaviour
     /// Once the list is there, loads every record whose id matches srcId; a destroyed RawImage is
     /// skipped after the download.
     /// </summary>
-    public IEnumerator GetRemoteUrlTexture(RawImage meshRendere, int srcId)
+    public IEnumerator GetRemoteUrlTexture(RawImage rawImage, int srcId)
     {
         while (wwwTexs == null) yield return null;
         foreach (ImageServerData imageData in wwwTexs)
@@ -268,9 +268,9 @@ public class PadMgr : MonoBehaviour
                 WWW www = new WWW(HttpManager.localreadUrl + fullpath);
 
                 yield return www;
-                if (www.isDone && string.IsNullOrEmpty(www.error) && meshRendere != null)
+                if (www.isDone && string.IsNullOrEmpty(www.error) && rawImage != null)
                 {
-                    meshRendere.texture = www.texture;
+                    rawImage.texture = www.texture;
                 }
             }
         }
@@ -279,7 +279,7 @@ public class PadMgr : MonoBehaviour
     /// <summary>
     /// Writes to the shared material, so every renderer that uses that material changes.
     /// </summary>
-    public IEnumerator GetRemoteUrlTextureWithShare(MeshRenderer meshRendere, int srcId)
+    public IEnumerator GetRemoteUrlTextureWithShare(MeshRenderer meshRenderer, int srcId)
     {
         while (wwwTexs == null) yield return null;
         foreach (ImageServerData imageData in wwwTexs)
@@ -293,9 +293,9 @@ public class PadMgr : MonoBehaviour
                 WWW www = new WWW(HttpManager.localreadUrl + fullpath);
 
                 yield return www;
-                if (www.isDone && string.IsNullOrEmpty(www.error) && meshRendere != null)
+                if (www.isDone && string.IsNullOrEmpty(www.error) && meshRenderer != null)
                 {
-                    meshRendere.sharedMaterial.mainTexture = www.texture;
+                    meshRenderer.sharedMaterial.mainTexture = www.texture;
                 }
             }
         }

@@ -256,7 +256,7 @@ public class PicsEffectMgr : MonoBehaviour
                     Vector3 localPos = new Vector3(), upLocalPos = new Vector3();
                     localPos.y = 0;
 
-                    float ver = 60;
+                    float angleStep = 60;
                     float angle = 0.0f;
                     List<PicInfo> inters = new List<PicInfo>();
                     int needTextureIndex = 0;
@@ -288,7 +288,7 @@ public class PicsEffectMgr : MonoBehaviour
                         itemInter.angle = -angle + 180;
                         itemInter.localPos = localPos;
                         inters.Add(itemInter);
-                        angle += ver;
+                        angle += angleStep;
                         needTextureIndex++;
                         allRotateItems.Add(script);
                         allRotateItems.Add(script2);
@@ -299,7 +299,7 @@ public class PicsEffectMgr : MonoBehaviour
                     posInter.Add(RotateItemPosType.DOWN, inters);
 
                     List<PicInfo> upInters = new List<PicInfo>();
-                    ver = 30;
+                    angleStep = 30;
                     angle = 0.0f;
                     // The up ring holds 12 slots 30 degrees apart. It continues the texture index
                     // from where the down ring stopped, starting at 6 before wrapping.
@@ -318,7 +318,7 @@ public class PicsEffectMgr : MonoBehaviour
                         itemInter.angle = -angle + 180;
                         itemInter.localPos = upLocalPos;
                         upInters.Add(itemInter);
-                        angle += ver;
+                        angle += angleStep;
                         needTextureIndex++;
                         allRotateItems.Add(script);
                     }
