@@ -194,7 +194,7 @@ public class BrainStormMgr : MonoBehaviour
         // Spawns on alternating sides of the computer area: curBubbleSide is 1 or -1 and flips
         // after every bubble.
         item.rectTransform.anchoredPosition = new Vector2(computerSize.x * curBubbleSide * -1, computerSize.y);
-        Debug.Log(item.rectTransform.anchoredPosition + "\tcomputersize:" + computerSize+"\tcurSpawPOs:"+curBubbleSide);
+        Debug.Log(item.rectTransform.anchoredPosition + "\tcomputersize:" + computerSize+"\tcurBubbleSide:"+curBubbleSide);
 
         item.rectTransform.sizeDelta = size;
         curBubbleItem = item;

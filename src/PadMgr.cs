@@ -58,7 +58,7 @@ public class PadMgr : MonoBehaviour
     /// msgId 1 is an item action, 2 is a hello for the brainstorm view, 3 is a console command, and
     /// 4 is client connection info.
     /// </summary>
-    void HandlePadOperate(LordeTra.Command.Command data)
+    void HandlePadOperate(Command data)
     {
         if (data.msgId == 1)
         {
@@ -261,7 +261,7 @@ public class PadMgr : MonoBehaviour
         {
             if (imageData.id == srcId)
             {
-                string serverTableId = "" + LordeTra.MettingPro.NetManager.me.tableId;
+                string serverTableId = "" + NetManager.me.tableId;
                 string serverImageName = imageData.name.Replace('\\', '/');
                 string fullpath = serverTableId + "/" + serverImageName;
 
@@ -286,7 +286,7 @@ public class PadMgr : MonoBehaviour
         {
             if (imageData.id == srcId)
             {
-                string serverTableId = "" + LordeTra.MettingPro.NetManager.me.tableId;
+                string serverTableId = "" + NetManager.me.tableId;
                 string serverImageName = imageData.name.Replace('\\', '/');
                 string fullpath = serverTableId + "/" + serverImageName;
 
