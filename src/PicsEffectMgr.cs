@@ -344,10 +344,7 @@ public class PicsEffectMgr : MonoBehaviour
             yield return null;
         }
 
-        foreach (RotateItem t in allRotateItems)
-        {
-            t.DOCrossAlpha();
-        }
+        CrossAlpha();
 
         foreach (RotateSelf t in _rotateSelves)
         {
